@@ -1,0 +1,10 @@
+namespace RestExcelAddIn.RESTConn
+{
+	public enum HttpVerb
+	{
+		GET,
+		POST,
+		PUT,
+		DELETE
+	}
+}

@@ -1,0 +1,151 @@
+using SimpleLogger;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace RestExcelAddIn.RESTConn
+{
+	public class RestConnPool
+	{
+
+		private int _AuthFailuresCount;
+		private int _MaxNoOfConnection = 1000;
+		private List<RestConn> _RestConnList = new List<RestConn>();
+		private System.Timers.Timer _LiveTimer = new System.Timers.Timer();
+
+
+		public RestConnPool()
+		{
+			_LiveTimer.Interval = 60000D;
+			_LiveTimer.Elapsed += LiveTimerElapsed;
+			_LiveTimer.Enabled = true;
+		}
+
+		public int MaxNoOfConnection
+		{
+			get { return _MaxNoOfConnection; }
+			set { _MaxNoOfConnection = value; }
+		}
+		public int ConnectionCount
+		{
+			get { return _RestConnList.Count; }
+		}
+
+		private void LiveTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
+		{
+			lock (_RestConnList)
+			{
+				foreach (RestConn conn in _RestConnList)
+				{
+					if (!conn.IsInUse && (conn.LastUsage.AddSeconds(60) < System.DateTime.Now))
+					{
+						conn.Close();
+						_RestConnList.Remove(conn);
+						break;
+					}
+				}
+			}
+		}
+
+		public async Task InitFirstConnectionAsync()
+		{
+			RestConn conn = Config.GetConnection();
+			RestConn.DefaultOrgPk = (await RestClient.GetDefaultOrganizationAsync(conn, CancellationToken.None)).Key;
+			conn.task = null;
+			conn.LastUsage = DateTime.Now;
+			conn.IsInUse = false;
+			_RestConnList.Add(conn);
+		}
+
+		public virtual async Task<RestConn> AllocConnectionAsync(RestTask task, int orgPk, CancellationToken cancel)
+		{
+			RestConn conn = null;
+			if (orgPk > 0)
+			{
+				conn = _RestConnList.Find(c => !c.IsInUse && (c.orgPk == orgPk));
+			}
+			else if (RestConn.DefaultOrgPk != 0)
+			{
+				conn = _RestConnList.Find(c => !c.IsInUse && (c.orgPk == RestConn.DefaultOrgPk));
+			}
+			if (conn != null)
+			{
+				conn.task = task;
+				conn.IsInUse = true;
+				return conn;
+			}
+			else if (_RestConnList.Count < _MaxNoOfConnection)
+			{
+				cancel.ThrowIfCancellationRequested();
+				try
+				{
+					conn = Config.GetConnection();
+					int mark;
+					try
+					{
+						await RestClient.GetCurrentOrganizationAsync(conn, cancel, null);
+						mark = (orgPk == 0) ? RestConn.DefaultOrgPk : orgPk;
+						if (mark != conn.orgPk)
+						{
+							await RestClient.SetOrganizationAsync(conn, orgPk, cancel);
+						}
+					}
+					catch (EUnauthorized)
+					{
+						_AuthFailuresCount++;
+						throw;
+					}
+					catch (OperationCanceledException)
+					{
+						throw;
+					}
+					catch (ERestPwdChangeRequired)
+					{
+						throw;
+					}
+					catch (Exception)
+					{
+						Config.Password = null;
+						throw;
+					}
+					_RestConnList.Add(conn);
+					conn.task = task;
+					conn.IsInUse = true;
+					return conn;
+				}
+				finally
+				{
+					cancel.ThrowIfCancellationRequested();
+				}
+			}
+			else if (_RestConnList.Count >= _MaxNoOfConnection)
+			{
+				throw new ERestException("Maximum Number of connection exceeded");
+			}
+			throw new ERestException("Unable to allocate a new connection");
+		}
+
+		public void FreeConnection(RestConn conn)
+		{
+			conn.task = null;
+			conn.LastUsage = DateTime.Now;
+			conn.IsInUse = false;
+		}
+
+		public void Clear()
+		{
+			_RestConnList.ForEach(c => c.Close());
+			_RestConnList.Clear();
+		}
+		public void AuthFailuresClear()
+		{
+			_AuthFailuresCount = 0;
+		}
+		public int AuthFailuresCount
+		{
+			get { return _AuthFailuresCount; }
+		}
+
+	}
+}

@@ -1,0 +1,9 @@
+using RestExcelAddIn.RESTConn;
+
+namespace RestExcelAddIn
+{
+    public class ToolBox
+    {
+        public static RestEvents Events { get; set; } = null;
+    }
+}
