@@ -260,7 +260,7 @@ namespace RestExcelAddIn
         {
             // Only LV selects the Latvian culture; every other language uses the invariant
             // culture.
-            var culture = instance.lang == RestExcelLang.LV ? CultureInfo.GetCultureInfo("lv-LV") : CultureInfo.InvariantCulture;
+            var culture = instance.lang == RestExcelLang.Latvian ? CultureInfo.GetCultureInfo("lv-LV") : CultureInfo.InvariantCulture;
             if (Thread.CurrentThread.CurrentUICulture != culture)
             {
                 Thread.CurrentThread.CurrentUICulture = culture;

@@ -259,7 +259,7 @@ namespace RestExcelAddIn
                                     SimpleLogger.SimpleLog.Log(ex, true);
                                 }
                                 Focus();
-                                topleft.Worksheet.Rename(this.link.sk_nosauk);
+                                topleft.Worksheet.Rename(this.link.sk_nosauk, null);
                             }
                         }
                         catch (Exception ex)

@@ -25,6 +25,8 @@ public partial class HorizonRibbon : RibbonBase
     internal RibbonTab tab1;
     internal RibbonGroup grpGetData;
     internal RibbonGroup grpHelp;
+    internal RibbonButton btnFromREST, btnRefresh, btnPanel, btnProperties, btnHelp;
+    internal RibbonMenu mnuRefresh;
 
     [DllImport("User32.dll")]
     public static extern int SetForegroundWindow(int hWnd);
@@ -134,7 +136,7 @@ public partial class HorizonRibbon : RibbonBase
             try
             {
                 CheckSyncContext();
-                if (!await RestClient.DoAuthorize())
+                if (!await RestClient.DoAuthorize(0, null))
                 {
                     num = -1;
                 }

@@ -16,10 +16,10 @@ namespace RestExcelAddIn
         /// Тексти пошукових операторів
         /// </summary>
         public static readonly string[] FILTER_OPER_TEXTS = new string[] { "=", "<>", "<", "<=", ">", ">=",
-            Strings.CyrolixSTARP, Strings.CyrolixSAKASAR, Strings.CyrolixPCCGABLONA, Strings.CyrolixGODIEN, Strings.CyrolixPEDEJAS,
-            Strings.CyrolixNAKOSAS, Strings.CyrolixIRTUKSS, Strings.CyrolixNAVTUKGS, Strings.CyrolixPIEDER,
-            Strings.CyrolixNAVPECSABLONA, Strings.CyrolixNEPIEDER, Strings.CyrolixNESAKASAR, Strings.CyrolixBEIDZASAR, Strings.CyrolixSATUR,
-            Strings.CyrolixPEC, Strings.CyrolixIEKLAUJ, Strings.CyrolixPIRMS, Strings.CyrolixPECSABLONACAI, Strings.CyrolixNAVPECSABLONACAI};
+            Strings.SrspSTARP, Strings.SrspSAKASAR, Strings.SrspPCCGABLONA, Strings.SrspGODIEN, Strings.SrspPEDEJAS,
+            Strings.SrspNAKOSAS, Strings.SrspIRTUKSS, Strings.SrspNAVTUKGS, Strings.SrspPIEDER,
+            Strings.SrspNAVPECSABLONA, Strings.SrspNEPIEDER, Strings.SrspNESAKASAR, Strings.SrspBEIDZASAR, Strings.SrspSATUR,
+            Strings.SrspPEC, Strings.SrspIEKLAUJ, Strings.SrspPIRMS, Strings.SrspPECSABLONACAI, Strings.SrspNAVPECSABLONACAI};
 
     }
 }

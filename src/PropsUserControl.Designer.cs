@@ -41,5 +41,6 @@ namespace RestExcelAddIn
         }
 
         private System.Windows.Forms.TabControl tcParams;
+        internal Microsoft.Office.Tools.CustomTaskPane PropsPane;
     }
 }

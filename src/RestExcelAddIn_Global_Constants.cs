@@ -4,7 +4,6 @@ using Microsoft.Office.Interop.Excel;
 using RestExcelAddIn.RESTWadl;
 using RestExcelAddIn.RESTParsers;
 using RestExcelAddIn.RESTXsd;
-using static RestExcelAddIn.Utility;
 
 namespace RestExcelAddIn
 {

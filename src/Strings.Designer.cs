@@ -95,6 +95,12 @@ namespace RestExcelAddIn {
             }
         }
         
+        internal static string EAuthenticationFailed {
+            get {
+                return ResourceManager.GetString("EAuthenticationFailed", resourceCulture);
+            }
+        }
+        
         internal static string EmptyFilterParam {
             get {
                 return ResourceManager.GetString("EmptyFilterParam", resourceCulture);

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
@@ -48,7 +49,14 @@ namespace RestExcelAddIn.Helpers
 
         public static Image GetImageMso(string idMso, int Width = 32, int Height = 32)
         {
-            return comanndBars.GetImageMso(idMso, Width, Height).ToImage();
+            try
+            {
+                return comanndBars.GetImageMso(idMso, Width, Height).ToImage();
+            }
+            catch (NotImplementedException) // Mono has no AxHost.GetPictureFromIPicture: no icon
+            {
+                return null;
+            }
         }
 
     }

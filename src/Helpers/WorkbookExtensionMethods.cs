@@ -10,6 +10,9 @@ using SimpleLogger;
 
 namespace RestExcelAddIn.Helpers
 {
+    /// <summary>Called for each table of a workbook; returning false stops the walk.</summary>
+    public delegate bool ListObjectEvent(Microsoft.Office.Tools.Excel.ListObject vstoList, Microsoft.Office.Tools.Excel.Worksheet sheet);
+
     internal static class WorkbookExtensionMethods
     {
         public static void ProcessListObjects(this Excel.Workbook wb, ListObjectEvent loe)

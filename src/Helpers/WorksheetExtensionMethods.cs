@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools.Excel;
-using RestExcelAddIn.Complex_Console;
 using System.Runtime.ExceptionServices;
 
 namespace RestExcelAddIn.Helpers

@@ -458,7 +458,7 @@ namespace RestExcelAddIn.RESTConn
             else
                 conn = aconn;
             List<RESTPasswordRequirement> pwdRequirements = await GetPwdRequirements(conn);
-            bool changePassword = await RestClient.DoChangePassword(conn, pwdRequirements);
+            bool changePassword = await RestClient.DoChangePassword(conn, pwdRequirements, CancellationToken.None);
             return changePassword;
         }
 

@@ -16,7 +16,7 @@ namespace RestExcelAddIn.RESTParsers
         public ColumnDict(string name, bool isField)
         {
             this.Name = name;
-            this.Type = isField ? ColumnDictType.Field : ColumnDictType.Folder;
+            this.Type = isField ? ColumnDictType.Field : ColumnDictType.Node;
         }
 
         private ColumnDict GetOrAddDict(string name, bool isField)

@@ -59,7 +59,7 @@ namespace RestExcelAddIn.RESTParsers
         {
             attributes.Add(reader.LocalName, new AttributeInfo(reader));
         }
-        public string GetAttribute(string localName, string defaultValue)
+        public string GetAttribute(string localName, string defaultValue = null)
         {
             AttributeInfo value;
             if (!attributes.TryGetValue(localName, out value))

@@ -16,7 +16,7 @@ namespace RestExcelAddIn.RESTWadl
         /// <returns></returns>
         public static Control GetControl(WadlFilterParam param, GetCtrlInstance newCtrl, Size size, SetCtrlValue setValue, GetCtrlValue getValue)
         {
-            if(param.Operator == (int)FilterOperator.between)
+            if(param.Operator == (int)TFilterOperator.foBetween)
             {
                 return GetDoubleControl(param, newCtrl, size, setValue, getValue);
             }

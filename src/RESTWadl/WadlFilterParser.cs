@@ -26,7 +26,7 @@ namespace RestExcelAddIn.RESTWadl
         /// </summary>
         /// <param name="filters">Filters to be populated with data from the parser.</param>
         /// <param name="stream">Input stream (XML).</param>
-        public WadlFilterParser(WadlFilters filters, Stream stream, HttpWebRequestState requestState) : base(stream, requestState)
+        public WadlFilterParser(WadlFilters filters, Stream stream, HttpWebRequestState requestState) : base(stream, requestState, false)
         {
             this.filters = filters;
 

@@ -1,4 +1,3 @@
-using static RestExcelAddIn.Utility;
 using System;
 using System.Linq;
 using System.Xml.Serialization;

@@ -1,8 +1,6 @@
 using SysExcel = Microsoft.Office.Interop.Excel;
 using System;
 using RestExcelAddIn.RESTParsers;
-using RestExcelAddIn.RESTSchema;
-using RestExcelAddIn.RESTError;
 using System.Xml.Schema;
 using System.Windows.Forms;
 

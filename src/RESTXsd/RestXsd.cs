@@ -3,8 +3,6 @@ using System.Xml;
 using System;
 using System.Linq;
 using RestExcelAddIn.RESTParsers;
-using RestExcelAddIn.RESTSchema;
-using RestExcelAddIn.RESTError;
 using System.IO;
 using System.Xml.Schema;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using static RestExcelAddIn.Utility;
 
 namespace RestExcelAddIn.RESTXsd
 {

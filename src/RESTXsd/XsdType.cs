@@ -3,8 +3,6 @@ using System.Xml;
 using System;
 using System.Linq;
 using RestExcelAddIn.RESTParsers;
-using RestExcelAddIn.RESTSchema;
-using RestExcelAddIn.RESTError;
 using System.Collections.Generic;
 using System.Xml.Schema;
 using SimpleLogger;
