@@ -79,7 +79,7 @@ namespace RestExcelAddIn.Helpers
                 xmlConvertInstance?.GetValue(null);
                 _s_CharPropertiesField = xmlCharType?.GetField("s_CharProperties", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
                 var ptr = _s_CharPropertiesField?.GetValue(null);
-                _old_s_CharProperties = (Pointer)ptr;
+                _old_s_CharProperties = ptr as Pointer;
 
                 if (_old_s_CharProperties == null)
                     return;
