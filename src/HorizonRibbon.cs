@@ -80,6 +80,7 @@ public partial class HorizonRibbon : RibbonBase
 
     private void SaveListObjectTag() => Globals.ThisAddIn.ActiveWorkbook?.ProcessListObjects((vstoList, sheet) =>
     {
+        System.IO.Directory.CreateDirectory(Config.DataDir);
         if (vstoList.InnerObject.HasRestExcelTag())
         {
             RestExcelTag restExcelTagOrNull = vstoList.GetRestExcelTag();
