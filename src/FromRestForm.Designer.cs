@@ -54,7 +54,7 @@ namespace RestExcelAddIn
             // lytMain
             // 
             resources.ApplyResources(this.lytMain, "lytMain");
-            this.lytMain.Controls.Add(this.tcParams, 0, 1);
+            this.lytMain.Controls.Add(this.tcParams, 1, 1);
             this.lytMain.Controls.Add(this.toolReports, 0, 0);
             this.lytMain.Controls.Add(this.toolParams, 1, 0);
             this.lytMain.Controls.Add(this.tvwReports, 0, 1);

@@ -101,6 +101,9 @@ namespace RestExcelAddIn
         /// </summary>
         private int AverageCharWidth()
         {
+            // Without visual styles (Mono) the average is measured from the grid's font.
+            if (!System.Windows.Forms.VisualStyles.VisualStyleRenderer.IsSupported)
+                return TextRenderer.MeasureText("abcdefghijklmnopqrstuvwxyz", grdLookup.Font).Width / 26;
             // The average comes from the text metrics of the current visual style's header item,
             // so widths match header text.
             System.Windows.Forms.VisualStyles.VisualStyleRenderer visualStyleRenderer = new System.Windows.Forms.VisualStyles.VisualStyleRenderer(System.Windows.Forms.VisualStyles.VisualStyleElement.Header.Item.Normal);
