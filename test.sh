@@ -3,7 +3,7 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
-dotnet build RestExcelAddIn.slnx -nologo -v q || { echo "0 passed, 0 failed (build failed)"; exit 1; }
+dotnet build RestExcelAddIn.slnx -nologo -v q -clp:ErrorsOnly || { echo "0 passed, 0 failed (build failed)"; exit 1; }
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 out=$(mktemp)
 xvfb-run -a mono "$runner" tests/bin/Debug/RestExcelAddIn.Tests.dll -noshadow -parallel none "$@" 2>&1 | tee "$out"
