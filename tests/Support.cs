@@ -145,8 +145,9 @@ namespace RestExcelAddIn.Tests
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
                 timer.Tick += (s, e) =>
                 {
+                    // Each answer runs after the tick, so that a dialog it opens is answered in turn.
                     foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && seen.Add(f)).ToArray())
-                        (answer ?? Dismiss)(form);
+                        form.BeginInvoke((Action)(() => (answer ?? Dismiss)(form)));
                 };
                 timer.Start();
                 ready.Set();
@@ -190,14 +191,22 @@ namespace RestExcelAddIn.Tests
                 finally
                 {
                     answer = null;
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                        form.Close();
+                    CloseAll();
                 }
             }, null);
             if (!((IAsyncResult)done.Task).AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(seconds)))
+            {
+                Context().Post(_ => CloseAll(), null);
                 throw new TimeoutException("The test's UI did not finish");
+            }
             if (done.Task.Exception != null)
                 ExceptionDispatchInfo.Capture(done.Task.Exception.InnerException).Throw();
+        }
+
+        private static void CloseAll()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                form.Close();
         }
 
         /// <summary>Leaves the progress window alone (it closes itself) and closes any other dialog.</summary>
