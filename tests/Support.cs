@@ -87,6 +87,9 @@ namespace RestExcelAddIn.Tests
             Config.Port = server.Port;
             Config.User = user;
             Config.Password = password;
+            Config.SchemeHttps = false;
+            Config.ProxyHost = "";
+            Config.ProxyPort = 0;
             RestConn.ClearPool();
             RestConn.DefaultOrgPk = 0;
             RestXsd.ClearXsdCache();
