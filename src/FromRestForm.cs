@@ -446,7 +446,9 @@ namespace RestExcelAddIn
                 {
                     isCollapse = false;
                 }
-                rn.ExpandAll();
+                // rn itself is being expanded; expanding it again re-enters this handler (Mono)
+                foreach (TreeNode child in rn.Nodes)
+                    child.ExpandAll();
             }
 
         }

@@ -213,7 +213,7 @@ namespace ExcelHost
             {
                 string netFormat = format.Replace("\\", "");
                 if (format.IndexOfAny(new[] { 'y', 'd' }) >= 0)
-                    return DateTime.FromOADate(number).ToString(netFormat.Replace("m", "M").Replace("h:MM", "h:mm").Replace("H:MM", "H:mm"), CultureInfo.CurrentCulture);
+                    return DateTime.FromOADate(number).ToString(netFormat.Replace("m", "M").Replace("h", "H").Replace("H:MM", "H:mm"), CultureInfo.CurrentCulture);
                 return number.ToString(netFormat, CultureInfo.CurrentCulture);
             }
             catch (FormatException)
