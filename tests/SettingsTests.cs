@@ -99,6 +99,43 @@ namespace RestExcelAddIn.Tests
         }
 
         [Fact]
+        public void TestConnectionOfAUserWhoMustChangeHisPasswordChangesItFirst()
+        {
+            var messages = new List<string>();
+            using (var server = new RestServerProcess())
+                Ui.Run(async () =>
+                {
+                    Host.Load(server, "peter", null);
+                    var form = new SettingsForm();
+                    form.Show();
+                    Ui.Find<TextBox>(form, "edtPort").Text = server.Port.ToString();
+                    Ui.Find<Button>(form, "btnTestConnection").PerformClick();
+                    await Ui.Until(() => messages.Count == 1);
+                    Assert.Contains("v3.4.1", messages[0]);
+                    Assert.Equal("Peter2025x", Config.Password);
+                    form.Close();
+                }, form =>
+                {
+                    if (form is LoginForm)
+                    {
+                        Ui.Find<TextBox>(form, "edtPassword").Text = "Peter2024";
+                        Ui.Find<Button>(form, "btnOk").PerformClick();
+                    }
+                    else if (form is ChangePasswordForm)
+                    {
+                        Ui.Find<TextBox>(form, "edtOldPassword").Text = "Peter2024";
+                        Ui.Find<TextBox>(form, "edtNewPassword").Text = Ui.Find<TextBox>(form, "edtNewPassword2").Text = "Peter2025x";
+                        Ui.Find<Button>(form, "btnOk").PerformClick();
+                    }
+                    else if (Ui.MessageText(form) is string text)
+                    {
+                        messages.Add(text);
+                        form.Close();
+                    }
+                });
+        }
+
+        [Fact]
         public void HelpShowsTheSettingsHelpText()
         {
             string shown = null;
