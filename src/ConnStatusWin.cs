@@ -143,12 +143,23 @@ namespace RestExcelAddIn
             if (timer.Enabled)
             {
                 // Defers the close to the pending tick, two seconds after showing.
-                timer.Tick += (s, e) => Close();
+                timer.Tick += (s, e) => CloseDialog();
             }
             else
             {
-                Close();
+                CloseDialog();
             }
+        }
+
+        /// <summary>
+        /// Mono ignores Close() of a modal form while another modal form is the active one (e.g.
+        /// after a message box owned by that form), but a DialogResult still ends the dialog. A
+        /// form not shown yet is closed, and so disposed, as before.
+        /// </summary>
+        private void CloseDialog()
+        {
+            DialogResult = DialogResult.OK;
+            Close();
         }
 
         public async Task<T> ExecuteWithStatus<T>(Func<Task<T>> func)

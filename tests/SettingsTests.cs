@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -72,20 +74,23 @@ namespace RestExcelAddIn.Tests
         public void TestConnectionAsksThePasswordThenShowsVersionAndOrganisationOrTheFailure(string password, string expected)
         {
             var messages = new List<string>();
+            bool progressClosed = false;
             using (var server = new RestServerProcess())
                 Ui.Run(async () =>
                 {
-                    Host.Load(server, "anna", null);
-                    var form = new SettingsForm();
-                    form.Show();
-                    Ui.Find<TextBox>(form, "edtPort").Text = server.Port.ToString();
-                    Ui.Find<Button>(form, "btnTestConnection").PerformClick();
-                    await Ui.Until(() => messages.Count == 1);
-                    Assert.Contains(expected, messages[0]);
-                    form.Close();
-                }, form =>
+                    Host host = Host.Load(server, "anna", null);
+                    host.Ribbon.btnProperties.PerformClick(); // the settings dialog is modal: this returns when it closes
+                    Assert.Contains(expected, messages.Single());
+                    Assert.True(progressClosed);
+                    await Task.CompletedTask;
+                }, async form =>
                 {
-                    if (form is LoginForm)
+                    if (form is SettingsForm)
+                    {
+                        Ui.Find<TextBox>(form, "edtPort").Text = server.Port.ToString();
+                        Ui.Find<Button>(form, "btnTestConnection").PerformClick();
+                    }
+                    else if (form is LoginForm)
                     {
                         Ui.Find<TextBox>(form, "edtPassword").Text = password;
                         Ui.Find<Button>(form, "btnOk").PerformClick();
@@ -94,6 +99,10 @@ namespace RestExcelAddIn.Tests
                     {
                         messages.Add(text);
                         form.Close();
+                        Form settings = Application.OpenForms.OfType<SettingsForm>().Single();
+                        for (int i = 0; i < 100 && !progressClosed; i++, await Task.Delay(50))
+                            progressClosed = !Application.OpenForms.OfType<ConnStatusWin>().Any();
+                        settings.Close();
                     }
                 });
         }
@@ -113,6 +122,7 @@ namespace RestExcelAddIn.Tests
                     await Ui.Until(() => messages.Count == 1);
                     Assert.Contains("v3.4.1", messages[0]);
                     Assert.Equal("Peter2025x", Config.Password);
+                    await Ui.Until(() => !Application.OpenForms.OfType<ConnStatusWin>().Any(), 10);
                     form.Close();
                 }, form =>
                 {
