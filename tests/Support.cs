@@ -158,7 +158,8 @@ namespace RestExcelAddIn.Tests
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            ready.Wait();
+            if (!ready.Wait(TimeSpan.FromSeconds(30)))
+                throw new InvalidOperationException("The UI thread did not start (no display?)");
             return context;
         }
 
