@@ -52,20 +52,20 @@ namespace RestExcelAddIn.Tests
         public void ServerUrlOnTheClipboardFillsSchemeHostPortAndUser()
         {
             using (var server = new RestServerProcess())
-            Ui.Run(async () =>
-            {
-                Host.Load(server);
-                var form = new SettingsForm();
-                form.Show();
-                Clipboard.SetText("https://janis@example.org:8443/erp/rest");
-                Ui.Find<Button>(form, "btnLoadClipboard").PerformClick();
-                Assert.True(Ui.Find<CheckBox>(form, "chkSchemeHttps").Checked);
-                Assert.Equal("example.org/erp", Ui.Find<TextBox>(form, "edtServer").Text);
-                Assert.Equal("8443", Ui.Find<TextBox>(form, "edtPort").Text);
-                Assert.Equal("janis", Ui.Find<TextBox>(form, "edtUser").Text);
-                form.Close();
-                await System.Threading.Tasks.Task.CompletedTask;
-            });
+                Ui.Run(async () =>
+                {
+                    Host.Load(server);
+                    var form = new SettingsForm();
+                    form.Show();
+                    Clipboard.SetText("https://janis@example.org:8443/erp/rest");
+                    Ui.Find<Button>(form, "btnLoadClipboard").PerformClick();
+                    Assert.True(Ui.Find<CheckBox>(form, "chkSchemeHttps").Checked);
+                    Assert.Equal("example.org/erp", Ui.Find<TextBox>(form, "edtServer").Text);
+                    Assert.Equal("8443", Ui.Find<TextBox>(form, "edtPort").Text);
+                    Assert.Equal("janis", Ui.Find<TextBox>(form, "edtUser").Text);
+                    form.Close();
+                    await System.Threading.Tasks.Task.CompletedTask;
+                });
         }
 
         [Theory]
@@ -150,23 +150,23 @@ namespace RestExcelAddIn.Tests
         {
             string shown = null;
             using (var server = new RestServerProcess())
-            Ui.Run(async () =>
-            {
-                Host.Load(server);
-                var form = new SettingsForm();
-                form.Show();
-                Ui.Find<Button>(form, "btnHelp").PerformClick();
-                Assert.Contains("Port", shown);
-                form.Close();
-                await System.Threading.Tasks.Task.CompletedTask;
-            }, form =>
-            {
-                if (form is frmHelp)
+                Ui.Run(async () =>
                 {
-                    shown = Ui.Find<RichTextBox>(form, "rtbHelp").Text;
+                    Host.Load(server);
+                    var form = new SettingsForm();
+                    form.Show();
+                    Ui.Find<Button>(form, "btnHelp").PerformClick();
+                    Assert.Contains("Port", shown);
                     form.Close();
-                }
-            });
+                    await System.Threading.Tasks.Task.CompletedTask;
+                }, form =>
+                {
+                    if (form is frmHelp)
+                    {
+                        shown = Ui.Find<RichTextBox>(form, "rtbHelp").Text;
+                        form.Close();
+                    }
+                });
         }
     }
 }
