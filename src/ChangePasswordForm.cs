@@ -42,15 +42,11 @@ namespace RestExcelAddIn
             if (edtOldPassword.Text.IsEmpty())
             {
                 MessageBox.Show(this, Strings.NoOldPassword, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // btnOk carries DialogResult.OK and would close the form; setting None keeps it
-                // open after an error.
-                DialogResult = DialogResult.None;
                 return;
             }
             if (edtNewPassword.Text.IsEmpty())
             {
                 MessageBox.Show(this, Strings.NoNewPassword, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                DialogResult = DialogResult.None;
                 return;
             }
             // The checks run in order and report only the first failure; this comparison is
@@ -58,9 +54,12 @@ namespace RestExcelAddIn
             if (!edtNewPassword.Text.Equals(edtNewPassword2.Text))
             {
                 MessageBox.Show(this, Strings.PasswordNotEqual, Strings.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                DialogResult = DialogResult.None;
                 return;
             }
+            // btnOk carries no DialogResult, so the form stays open after an error; setting OK here
+            // closes it (under Mono a button's DialogResult.OK closes the form even when the handler
+            // sets None afterwards).
+            DialogResult = DialogResult.OK;
         }
     }
 }

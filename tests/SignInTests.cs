@@ -63,6 +63,7 @@ namespace RestExcelAddIn.Tests
         {
             var messages = new List<string>();
             var requirements = new List<string>();
+            int step = 0;
             using (var server = new RestServerProcess())
                 Ui.Run(async () =>
                 {
@@ -81,31 +82,25 @@ namespace RestExcelAddIn.Tests
                     if (Ui.MessageText(form) is string text)
                     {
                         messages.Add(text);
-                        form.Close();
+                        form.AcceptButton.PerformClick();        // the message's OK button, as the user closes it
                         return;
                     }
                     Assert.IsType<ChangePasswordForm>(form);
-                    requirements.Add(Ui.Field<Label>(form, "pwdRequirementsLabel").Text);
                     TextBox oldBox = Ui.Find<TextBox>(form, "edtOldPassword"), newBox = Ui.Find<TextBox>(form, "edtNewPassword"), again = Ui.Find<TextBox>(form, "edtNewPassword2");
-                    Button ok = Ui.Find<Button>(form, "btnOk");
-                    if (requirements.Count == 1)
-                    {
-                        ok.PerformClick();                       // no old password
-                        oldBox.Text = "Peter2024";
-                        ok.PerformClick();                       // no new password
-                        newBox.Text = "short";
-                        again.Text = "shorter";
-                        ok.PerformClick();                       // the two differ
-                        Assert.True(form.Visible);
-                        again.Text = "short";
-                        ok.PerformClick();                       // the server refuses: too short
-                    }
+                    if (step == 0 || step == 4)
+                        requirements.Add(Ui.Field<Label>(form, "pwdRequirementsLabel").Text);
                     else
+                        Assert.True(form.Visible);               // still open after the message, once the loop has run
+                    switch (step++)
                     {
-                        oldBox.Text = "Peter2024";
-                        newBox.Text = again.Text = "Peter2025x";
-                        ok.PerformClick();
+                        case 1: oldBox.Text = "Peter2024"; break;                           // no new password
+                        case 2: newBox.Text = "short"; again.Text = "shorter"; break;       // the two differ
+                        case 3: again.Text = "short"; break;                                // the server refuses: too short
+                        case 4: oldBox.Text = "Peter2024"; newBox.Text = again.Text = "Peter2025x"; break;
                     }
+                    Ui.Find<Button>(form, "btnOk").PerformClick();                          // step 0: no old password
+                    if (step < 4)
+                        Ui.AnswerAgain(form);
                 });
         }
     }

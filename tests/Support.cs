@@ -220,6 +220,9 @@ namespace RestExcelAddIn.Tests
                 form.Close();
         }
 
+        /// <summary>Answers form once more after the message loop has run again (a dialog that stays open).</summary>
+        public static void AnswerAgain(Form form) => context.Post(_ => answer?.Invoke(form), null);
+
         /// <summary>The message of a MessageBox, or null when form is none.</summary>
         public static string MessageText(Form form) =>
             form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(form) as string;
