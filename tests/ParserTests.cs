@@ -86,6 +86,63 @@ namespace RestExcelAddIn.Tests
             Assert.Equal(Excel.XlHAlign.xlHAlignLeft, Column(XsdDefType.@string, typeof(string), null).HorizontalAlignment);
             Assert.Equal("0.0\\%", new ExcelType("0.0%", Excel.XlHAlign.xlHAlignRight).NumberFormat);
             Assert.Equal("hh:mm:ss.", new ExcelType("hh:nn:ss.zzz", Excel.XlHAlign.xlHAlignLeft, true).NumberFormat);
+            string time = Column(XsdDefType.time, typeof(DateTime), "").NumberFormat;     // a time of day, not a date
+            Assert.Contains("ss", time);
+            Assert.DoesNotContain("yy", time);
+        }
+
+        [Fact]
+        public void AFormatChangedOnALaterPageLandsOnItsOwnRow()
+        {
+            var app = new Excel.Application();
+            app.Workbooks.Add();
+            var sheet = (Excel.Worksheet)app.ActiveSheet;
+            var columns = new ExcelColumns();
+            columns.AddExcelColumn(new JalvodexTableColumnMetadata { description = "Period", xsdType = RestXsd.DefTypes[XsdDefType.date] });
+            var buffer = new ExcelCellBuffer();
+            buffer.Initialize(sheet.Range["A1"], 2, columns);   // pages of two rows: header and row 1, rows 2 and 3
+            buffer.FillTableHeaders();
+            for (int day = 1; day <= 3; day++)
+            {
+                buffer.AddDataField(0, new DateTime(2024, 1, day));
+                if (day == 2)
+                    buffer.UpdateCellFormat(0, RestXsd.ExcelInterimDateType);
+                buffer.IncRow();
+            }
+            Assert.Equal(RestXsd.ExcelInterimDateType.NumberFormat, sheet.Range["A3"].NumberFormat);
+            Assert.Equal(RestXsd.ExcelDateType.NumberFormat, sheet.Range["A2"].NumberFormat);
+            Assert.Equal(RestXsd.ExcelDateType.NumberFormat, sheet.Range["A4"].NumberFormat);
+        }
+
+        [Fact]
+        public void AColumnNamedTwiceKeepsTheKeyAndCodeColumnsThatWereAdded()
+        {
+            JalvodexTableColumnMetadata Column(string name, string type) =>
+                new JalvodexTableColumnMetadata { description = name, columntype = type, xsdType = RestXsd.DefTypes[XsdDefType.@string] };
+            var table = new JalvodexTable();
+            table.AddColumn(Column("Key", "key"));
+            table.AddColumn(Column("Code", "code"));
+            Assert.Equal(-1, table.AddColumn(Column("Code", "key")));
+            Assert.Equal(-1, table.AddColumn(Column("Key", "code")));
+            DataRow row = table.Rows.Add("/rest/Partner/5", "P-5");
+            Assert.Equal("/rest/Partner/5", table.GetKey(row));
+            Assert.Equal("P-5", table.GetCode(row));
+        }
+
+        [Fact]
+        public void SchemaEnumerationsOfAnyIntegerBaseGiveTheirLabels()
+        {
+            const string xsd = @"<xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema"">
+  <xs:simpleType name=""Priority""><xs:restriction base=""xs:long"">
+    <xs:enumeration value=""1""><xs:annotation><xs:documentation>High</xs:documentation></xs:annotation></xs:enumeration>
+    <xs:enumeration value=""2""/>
+  </xs:restriction></xs:simpleType>
+</xs:schema>";
+            var types = new XsdTypes();
+            new XsdParser("urn:test", types).RetrieveFromStream(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xsd)), new HttpGetRequestState("/rest/Test.xsd"));
+            Assert.Equal("High", types["Priority"].ParseSimple("1", true));
+            Assert.Equal("2", types["Priority"].ParseSimple("2", true));   // no label: the value itself
+            Assert.Equal("", new XsdInterimDate().GetWadlData());            // an interim date never set is empty
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace RestExcelAddIn.RESTParsers
         public bool isTitle { get; set; }
         public string GetWadlFromView()
         {
-            if (sk_reg_id_view.objectName != null)
+            if (!string.IsNullOrEmpty(sk_reg_id_view.objectName))
             {
                 return string.Format("/rest/{0}/{0}.wadl", sk_reg_id_view.objectName);
             }

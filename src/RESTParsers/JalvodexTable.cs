@@ -140,13 +140,13 @@ namespace RestExcelAddIn.RESTParsers
             try
             {
                 JALVODEXDataColumn column = new JALVODEXDataColumn(columnMetadata);
+                Columns.Add(column);
                 switch (column.ColumnType)
                 {
                     case JalvodexColumnType.Key: keyColumn = column; break;
                     case JalvodexColumnType.Code: codeColumn = column; break;
                 }
 
-                Columns.Add(column);
                 return Columns.IndexOf(column);
             }
             catch (DuplicateNameException)

@@ -427,6 +427,7 @@ namespace RestExcelAddIn.RESTParsers
                         case "metadata":
                             break;
                         case "row":
+                        case "error":
                             this.EndRow(elementInfo);
                             break;
                         default:

@@ -110,7 +110,8 @@ namespace RestExcelAddIn.RESTParsers
         }
         public void UpdateCellFormat(int col, ExcelType exceltype)
         {
-            excols[col].AddFormatException(row, exceltype);
+            // The column range starts below the header on its page, else at buffer row 0, and is 1-based.
+            excols[col].AddFormatException(pageHasHeader ? row : row + 1, exceltype);
         }
 
         public void AddDataField(int col, object value)

@@ -24,6 +24,7 @@ namespace RestExcelAddIn.RESTXsd
         public static readonly ExcelType ExcelDecType = new ExcelType("0.00", SysExcel.XlHAlign.xlHAlignRight, false);
         public static readonly ExcelType ExcelDateType = new ExcelType(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern, SysExcel.XlHAlign.xlHAlignLeft, false);
         public static readonly ExcelType ExcelDateTimeType = new ExcelType(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern, SysExcel.XlHAlign.xlHAlignLeft, false);
+        public static readonly ExcelType ExcelTimeType = new ExcelType(CultureInfo.CurrentCulture.DateTimeFormat.LongTimePattern, SysExcel.XlHAlign.xlHAlignLeft, false);
         public static readonly ExcelType ExcelInterimDateType = new ExcelType(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern + " \\B\\P.00", SysExcel.XlHAlign.xlHAlignLeft, false);
 
         public static readonly string ForeignKeyTypeName = "foreignkey";
@@ -52,7 +53,7 @@ namespace RestExcelAddIn.RESTXsd
               // date types and standard formats for output
             , {XsdDefType.date,     typeof(DateTime), s => XmlConvert.ToDateTime(s, XmlDateTimeSerializationMode.Unspecified), ExcelDateType    ,                   d => ((DateTime)d).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}
             , {XsdDefType.dateTime, typeof(DateTime), s => XmlConvert.ToDateTime(s, XmlDateTimeSerializationMode.Unspecified), ExcelDateTimeType,                   d => ((DateTime)d).ToString("yyyy-MM-ddTHH\\:mm\\:ss.fffzzz", CultureInfo.InvariantCulture)}
-            , {XsdDefType.time,     typeof(DateTime), s => XmlConvert.ToDateTime(s, XmlDateTimeSerializationMode.Unspecified), ExcelDateType    ,                   d => ((DateTime)d).ToString("HH\\:mm\\:ss.fffzzz", CultureInfo.InvariantCulture)}
+            , {XsdDefType.time,     typeof(DateTime), s => XmlConvert.ToDateTime(s, XmlDateTimeSerializationMode.Unspecified), ExcelTimeType    ,                   d => ((DateTime)d).ToString("HH\\:mm\\:ss.fffzzz", CultureInfo.InvariantCulture)}
             , {XsdDefType.gDay,     typeof(DateTime), s => DateTime.ParseExact(s, gDay, CultureInfo.InvariantCulture, DateTimeStyles.None),   ExcelDateType,           d => ((DateTime)d).ToString(gDay[0], CultureInfo.InvariantCulture)}
             , {XsdDefType.gMonth,   typeof(DateTime), s => DateTime.ParseExact(s, gMonth, CultureInfo.InvariantCulture, DateTimeStyles.None),  ExcelDateType,           d => ((DateTime)d).ToString(gMonth[0], CultureInfo.InvariantCulture)}
             , {XsdDefType.gMonthDay,typeof(DateTime), s => DateTime.ParseExact(s, gMonthDay, CultureInfo.InvariantCulture, DateTimeStyles.None),ExcelDateType,           d => ((DateTime)d).ToString(gMonthDay[0], CultureInfo.InvariantCulture)}
@@ -133,7 +134,7 @@ namespace RestExcelAddIn.RESTXsd
                 c1 -= c1 >= '0' && c1 <= '9' ? '0' : c1 >= 'a' && c1 <= 'f' ? 'a' - 10 : 'A' - 10;
                 c2 -= c2 >= '0' && c2 <= '9' ? '0' : c2 >= 'a' && c2 <= 'f' ? 'a' - 10 : 'A' - 10;
 
-                if (c1 < 0 || c1 > 15 || c2 < 0 || c2 > 15)
+                if (!Uri.IsHexDigit(hex[i]) || !Uri.IsHexDigit(hex[i + 1]))
                     throw new InvalidDataException($"Invalid HEX data: \"{hex[i]}{hex[i + 1]}\"");
 
                 bytes[i >> 1] = (Byte)((c1 << 4) | c2);

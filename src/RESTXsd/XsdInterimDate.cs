@@ -53,7 +53,7 @@ namespace RestExcelAddIn.RESTXsd
 
         public string GetWadlData()
         {
-            if (Date == DateTimePicker.MinimumDateTime)
+            if (Date <= DateTimePicker.MinimumDateTime)
                 return "";
 
             var pre = Date.ToString(mask, CultureInfo.InvariantCulture);

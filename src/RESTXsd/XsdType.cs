@@ -66,7 +66,7 @@ namespace RestExcelAddIn.RESTXsd
                 else if (o is XmlSchemaEnumerationFacet facet)
                 {
                     // when key invalid > discard
-                    if (int.TryParse(facet.Value, out int key) && facet.Annotation.Items.Count > 0)
+                    if (int.TryParse(facet.Value, out int key) && facet.Annotation?.Items.Count > 0)
                     {
                         XmlNode[] nodes = ((XmlSchemaDocumentation)facet.Annotation.Items[0]).Markup;
                         if (enumeration.ContainsKey(key))
@@ -174,7 +174,7 @@ namespace RestExcelAddIn.RESTXsd
             object o = FromXml(value);
             if (FillLookup && HasLookup) // return enumeration
             {
-                return enumeration.TryGetValue((int)o, out var val)
+                return enumeration.TryGetValue(Convert.ToInt32(o), out var val)
                        ? val
                        : RestXsd.StringType.FromXml(value);
             }
