@@ -82,6 +82,26 @@ namespace RestExcelAddIn.Tests
         }
 
         [Fact]
+        public void RestoringALookupWithoutDefaultClearsIt()
+        {
+            IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+            using (var server = new RestServerProcess())
+                Ui.Run(async () =>
+                {
+                    Host.Load(server);
+                    FromRestForm form = await OpenWithReport("Invoices");
+                    WadlFilterParam partner = Ui.Field<WadlFilter>(form, "filter")["PARTNER"];
+                    partner.LookupHref = new RESTXsd.XsdHref("/rest/Partner/5");
+                    partner.Value = "5";
+                    Button restore = All(form).OfType<Button>().Single(b => b.Tag == partner && ((TableLayoutPanel)b.Parent).GetColumn(b) == 3);
+                    restore.PerformClick();
+                    Assert.True(partner.EmptyValue);
+                    Assert.False(partner.HasLookupTitleQuery);
+                    form.Close();
+                });
+        }
+
+        [Fact]
         public void EmptyRequiredParameterGivesItsMessageAndInsertsNothing()
         {
             var messages = new List<string>();

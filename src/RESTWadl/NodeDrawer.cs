@@ -77,7 +77,10 @@ namespace RestExcelAddIn.RESTWadl
             var rect = new RectangleF(0, 0, 1000, 1000);
             var ranges = new CharacterRange[] { new CharacterRange(0, text.Length) };
             format.SetMeasurableCharacterRanges(ranges);
-            rect = g.MeasureCharacterRanges(text, font, rect, format)[0].GetBounds(g);
+            var region = g.MeasureCharacterRanges(text, font, rect, format)[0];
+            rect = region.GetBounds(g);
+            region.Dispose();
+            format.Dispose();
             rect.X += 1; // padding to the right
             return rect.Size;
         }

@@ -109,6 +109,7 @@ namespace RestExcelAddIn.RESTWadl
         private void StartParam(object sender, ElementInfo ei)
         {
             filterParam = new WadlFilterParam(filterParams);
+            filterParamDoc = null;
             filterParam.name = ei.GetAttribute("name");
             filterParam.type = ei.GetAttribute("type");
             filterParam.style = ei.GetAttribute("style");

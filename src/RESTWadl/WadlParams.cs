@@ -144,6 +144,7 @@ namespace RestExcelAddIn.RESTWadl
                     width = newWidth;
                 }
             }
+            g.Dispose();
             combo.DropDownWidth = width;
         }
 
@@ -766,7 +767,8 @@ namespace RestExcelAddIn.RESTWadl
                 _xmloptions = _xmloptions,
                 idx = idx,
                 _default = _default,
-                _xmlgroup = _xmlgroup
+                _xmlgroup = _xmlgroup,
+                _xmltips = _xmltips
             };
         }
 
@@ -810,8 +812,8 @@ namespace RestExcelAddIn.RESTWadl
                 {
                     XsdHref href = (XsdHref)_default[0];
                     LookupHref = href;
-                    OnSetParamValue?.Invoke(href.GetWadlData());
-                    OnSetLookupTitle?.Invoke(href.Title);
+                    OnSetParamValue?.Invoke(href?.GetWadlData());
+                    OnSetLookupTitle?.Invoke(href?.Title);
                     break;
                 }
                 default:
