@@ -62,7 +62,9 @@ namespace RestExcelAddIn
             switch (progress)
             {
                 case ProgressState.Start:
-                    wrslist.Add(state);
+                    // Requests report from worker threads, so each use of the list holds its lock.
+                    lock (wrslist)
+                        wrslist.Add(state);
                     this.InvokeIfRequired(() =>
                     {
                         lblUserTxt.Text = User();
@@ -74,7 +76,8 @@ namespace RestExcelAddIn
                     this.InvokeIfRequired(() =>
                     {
                         int sum = 0;
-                        wrslist.ForEach(s => sum += s.rowsParsed);
+                        lock (wrslist)
+                            wrslist.ForEach(s => sum += s.rowsParsed);
                         lblElementsProcessedTxt.Text = (sum + total).ToString();
                         statMain.Refresh();
                     });
@@ -93,8 +96,11 @@ namespace RestExcelAddIn
                 case ProgressState.Done:
                     // Rows move into total before the state is removed, so the shown count never
                     // drops.
-                    total += state.rowsParsed;
-                    wrslist.Remove(state);
+                    lock (wrslist)
+                    {
+                        total += state.rowsParsed;
+                        wrslist.Remove(state);
+                    }
                     break;
                 case ProgressState.MaxRows:
                     MessageBox.Show(Strings.msgMaxRowsReached, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -107,7 +113,7 @@ namespace RestExcelAddIn
             var pen = new System.Drawing.Pen(System.Drawing.Color.LightGray, 1);
             var g = e.Graphics;
             g.DrawLine(pen, 0, 4, 0, pnlStop.ClientRectangle.Height - 8);
-            g.Dispose();
+            pen.Dispose();
         }
 
         private void btnStop_Click(object sender, EventArgs e)
@@ -115,7 +121,8 @@ namespace RestExcelAddIn
             timer.Stop();
             // States without a cancellation source are skipped, and Close ends the modal
             // ShowDialog.
-            wrslist.ForEach(state => state.cts?.Cancel());
+            lock (wrslist)
+                wrslist.ForEach(state => state.cts?.Cancel());
             Close();
         }
 
@@ -167,12 +174,17 @@ namespace RestExcelAddIn
             try
             {
                 // The work is started before ShowDialog, so it runs while the modal loop is
-                // active; its continuation closes the window.
+                // active; its continuation closes the window, also when the work fails.
                 Task<T> task = new Func<Task<T>>(async () =>
                                        {
-                                           var result = await func();
-                                           CloseWhenPossible();
-                                           return result;
+                                           try
+                                           {
+                                               return await func();
+                                           }
+                                           finally
+                                           {
+                                               CloseWhenPossible();
+                                           }
                                        }).Invoke();
                 ShowIfNotDisposed();
                 return await task;

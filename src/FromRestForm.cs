@@ -283,7 +283,8 @@ namespace RestExcelAddIn
 
         private void LookupButtonClick(object sender, EventArgs e)
         {
-            new LookupForm(link.orgPk, (sender as Button).Tag as WadlFilterParam).ShowDialog();
+            using (var frm = new LookupForm(link.orgPk, (sender as Button).Tag as WadlFilterParam))
+                frm.ShowDialog();
         }
 
         private async void tvwReports_AfterSelect(object sender, TreeViewEventArgs e)

@@ -200,9 +200,12 @@ public partial class HorizonRibbon : RibbonBase
                         {
                             async Task<bool> func()
                             {
-                                List<Task> tasks = factory.ConvertAll<Task>(f => f());
-                                if ((await Task.WhenAny(tasks)).IsFaulted)
-                                    cts.Cancel();
+                                // The first refresh to fail, whichever finishes first, cancels the others.
+                                List<Task> tasks = factory.ConvertAll<Task>(async f =>
+                                {
+                                    try { await f(); }
+                                    catch { cts.Cancel(); throw; }
+                                });
                                 await Task.WhenAll(tasks);
                                 return true;
                             }

@@ -14,7 +14,7 @@ namespace RestExcelAddIn
         /// Both arrays are indexed by (int)Config.Lang, so their entries must stay in the same
         /// order as each other and as those values.
         /// </summary>
-        private string[] languages = { Strings.Latvian, Strings.English, Strings.Estonian, Strings.Lithuanian };
+        private string[] languages => new[] { Strings.Latvian, Strings.English, Strings.Estonian, Strings.Lithuanian };
         private string[] flags = { nameof(Properties.Resources.FLAG_LV), nameof(Properties.Resources.FLAG_GB), nameof(Properties.Resources.FLAG_EE), nameof(Properties.Resources.FLAG_LT) };
         
         /// <summary>

@@ -224,6 +224,9 @@ namespace RestExcelAddIn
             // extracted below.
             string href = table.GetKey(row).ToString();
             string title = await RestClient.GetTitleAsync(orgPk, href);
+            // Cancel, Escape or another OK while the title loaded has already ended the dialog.
+            if (this.DialogResult != DialogResult.None)
+                return;
 
             param.LookupHref = new XsdHref(href);
             // Falls back to the row's code when the server returns no title.

@@ -22,7 +22,8 @@ namespace RestExcelAddIn
         void LookupButtonClick(object sender, EventArgs e)
         {
             var Paramdesc = ((System.Windows.Forms.Button)sender).Tag as WadlFilterParam;
-            new LookupForm(tag.orgPk, Paramdesc).ShowDialog();
+            using (var frm = new LookupForm(tag.orgPk, Paramdesc))
+                frm.ShowDialog();
         }
 
         // Empty parameter list

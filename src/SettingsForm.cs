@@ -39,7 +39,7 @@ namespace RestExcelAddIn
 
         private void pnlClient_Resize(object sender, EventArgs e)
         {
-            Invalidate();
+            pnlClient.Invalidate();
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
@@ -55,10 +55,23 @@ namespace RestExcelAddIn
 
         private void btnOK_Click(object sender, EventArgs e)
         {
+            // A port that is empty or too long for a number keeps the dialog open at its field, with
+            // nothing assigned.
+            int proxyPort = 0;
+            if (!int.TryParse(edtPort.Text, out int port))
+            {
+                edtPort.Focus();
+                return;
+            }
+            if (edtProxyPort.Text.Length != 0 && !int.TryParse(edtProxyPort.Text, out proxyPort))
+            {
+                edtProxyPort.Focus();
+                return;
+            }
             Config.Host = edtServer.Text;
-            Config.Port = Convert.ToInt32(edtPort.Text);
+            Config.Port = port;
             Config.ProxyHost = edtProxyHost.Text;
-            Config.ProxyPort = (edtProxyPort.Text.Length == 0) ? 0 : Convert.ToInt32(edtProxyPort.Text);
+            Config.ProxyPort = proxyPort;
             Config.User = edtUser.Text;
             Config.SchemeHttps = chkSchemeHttps.Checked;
             Config.Save();
@@ -89,7 +102,7 @@ namespace RestExcelAddIn
                 RestConn conn = null;
                 try
                 {
-                    var frm = new LoginForm(edtUser.Text, 0, null);
+                    using (var frm = new LoginForm(edtUser.Text, 0, null))
                     if (frm.ShowDialog() == DialogResult.OK)
                     {
                         User = frm.User;
@@ -136,6 +149,10 @@ namespace RestExcelAddIn
                     if (!apath.Equals(""))
                     {
                         edtServer.Text = serverUri.Host + "/" + apath;
+                    }
+                    else
+                    {
+                        edtServer.Text = serverUri.Host;
                     }
                     edtPort.Text = Convert.ToString(serverUri.Port);
                     var user_info = serverUri.UserInfo;
@@ -194,8 +211,8 @@ namespace RestExcelAddIn
 
         private void btnHelp_Click(object sender, EventArgs e)
         {
-            var frm = new frmHelp(Properties.Resources.SettingsHelp);
-            frm.ShowDialog();
+            using (var frm = new frmHelp(Properties.Resources.SettingsHelp))
+                frm.ShowDialog();
         }
     }
 }

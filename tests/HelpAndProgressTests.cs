@@ -55,5 +55,21 @@ namespace RestExcelAddIn.Tests
                 Ui.Find<Button>(form, "btnStop").PerformClick();
             });
         }
+
+        /// <summary>Work that fails still closes the progress window, and its error reaches the caller.</summary>
+        [Fact]
+        public void FailedWorkClosesTheWindow()
+        {
+            Ui.Run(async () =>
+            {
+                var window = new ConnStatusWin();
+                await Assert.ThrowsAsync<InvalidOperationException>(() => window.ExecuteWithStatus<bool>(async () =>
+                {
+                    await Task.Delay(500);
+                    throw new InvalidOperationException("no data");
+                }));
+                Assert.True(window.IsDisposed);
+            }, seconds: 20);
+        }
     }
 }

@@ -20,6 +20,11 @@ namespace RestExcelAddIn.Tests
                     var form = new SettingsForm();
                     form.Show();
                     Ui.Find<TextBox>(form, "edtServer").Text = "example.org/erp";
+                    Ui.Find<TextBox>(form, "edtPort").Text = "";   // no port: nothing is assigned and the dialog stays
+                    Ui.Find<Button>(form, "btnOK").PerformClick();
+                    await System.Threading.Tasks.Task.Delay(100);
+                    Assert.True(form.Visible);
+                    Assert.Equal("localhost", Config.Host);
                     Ui.Find<TextBox>(form, "edtPort").Text = "8443";
                     Ui.Find<TextBox>(form, "edtUser").Text = "janis";
                     Ui.Find<CheckBox>(form, "chkSchemeHttps").Checked = true;
@@ -45,7 +50,7 @@ namespace RestExcelAddIn.Tests
                     Ui.Find<Button>(form, "btnCancel").PerformClick();
                     await System.Threading.Tasks.Task.Delay(100);
                     Assert.False(form.Visible);
-                });
+                }, form => { });   // the dialogs stay until the test closes them
         }
 
         [Fact]
@@ -63,6 +68,10 @@ namespace RestExcelAddIn.Tests
                     Assert.Equal("example.org/erp", Ui.Find<TextBox>(form, "edtServer").Text);
                     Assert.Equal("8443", Ui.Find<TextBox>(form, "edtPort").Text);
                     Assert.Equal("janis", Ui.Find<TextBox>(form, "edtUser").Text);
+                    Clipboard.SetText("http://erp.local:8080/rest");   // no path before rest: the host alone
+                    Ui.Find<Button>(form, "btnLoadClipboard").PerformClick();
+                    Assert.Equal("erp.local", Ui.Find<TextBox>(form, "edtServer").Text);
+                    Assert.Equal("8080", Ui.Find<TextBox>(form, "edtPort").Text);
                     form.Close();
                     await System.Threading.Tasks.Task.CompletedTask;
                 });

@@ -35,6 +35,9 @@ namespace RestExcelAddIn.Tests
                     Assert.Equal("My data", second.Name);
                     second.Rename("Invoices", "My data");   // still the name of its last report
                     Assert.Equal("Invoices", second.Name);
+                    Excel.Worksheet third = host.Book.Worksheets.Add();
+                    third.Rename("Invoices", null);   // the sheet of that name holds no table
+                    Assert.Equal("Invoices(1)", third.Name);
                 });
         }
 

@@ -196,12 +196,10 @@ namespace RestExcelAddIn.Helpers
 
             var wb = Globals.ThisAddIn.ActiveWorkbook;
 
+            // Every sheet counts, with or without a table.
             if (null != wb)
-                WorkbookExtensionMethods.ProcessListObjects(wb, (vstoList, sheet) =>
-                {
-                    exists = !sheet.InnerObject.Equals(ws) && sheet.Name.Equals(excelname, StringComparison.Ordinal);
-                    return !exists;
-                });
+                foreach (Microsoft.Office.Interop.Excel.Worksheet sheet in wb.Worksheets)
+                    exists |= !sheet.Equals(ws) && sheet.Name.Equals(excelname, StringComparison.Ordinal);
 
             return exists;
 

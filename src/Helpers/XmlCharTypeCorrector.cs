@@ -44,9 +44,15 @@ namespace RestExcelAddIn.Helpers
             }
 
             var changed = SetCharProperties(LocalCharPropertiesPtr);
-            action();
-            if (changed)
-                SetCharProperties(_old_s_CharProperties);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                if (changed)
+                    SetCharProperties(_old_s_CharProperties);
+            }
         }
 
         private static GCHandle _localCharPropertiesHandle;
