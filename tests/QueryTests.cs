@@ -22,6 +22,9 @@ namespace RestExcelAddIn.Tests
             query.AddOrReplace("date", "2024-02-01;").Remove("no").Add("limit", "-1");
             Assert.Equal("/rest/Invoice/view/101?PARTNER=&date=2024-02-01%3B&limit=-1", query.ToString());
             Assert.Equal(query.ToString(), query.Clone().ToString());
+
+            QueryWithParams converted = "/rest/Invoice/view/101?DATE=2024-01-01%3B2024-12-31&NO=INV+1";   // a URL as it is sent
+            Assert.Equal("/rest/Invoice/view/101?DATE=2024-01-01%3B2024-12-31&NO=INV+1", converted.ToString());
         }
 
         [Fact]

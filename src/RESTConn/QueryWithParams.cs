@@ -17,10 +17,7 @@ namespace RestExcelAddIn.RESTConn
         }
         public QueryWithParams(string value, bool decode = false)
         {
-            if (decode)
-                Split(WebUtility.UrlDecode(value));
-            else
-                Split(value);
+            Split(value, decode);
         }
 
         [ScriptIgnore]
@@ -105,13 +102,18 @@ namespace RestExcelAddIn.RESTConn
             return sbuilder.ToString();
         }
 
-        public void Split(string value)
+        /// <summary>
+        /// With decode, path, names and values are decoded one by one after the split, so an
+        /// encoded &amp; or = stays inside its value.
+        /// </summary>
+        public void Split(string value, bool decode = false)
         {
+            string Decode(string s) => decode ? WebUtility.UrlDecode(s) : s;
             if (value == null)
                 return;
 
             var parts = value.Split('?');
-            Path = parts[0];
+            Path = Decode(parts[0]);
             if (parts.Length > 1 && !string.IsNullOrWhiteSpace(parts[1]))
             {
                 var qparams = parts[1].Split('&');
@@ -121,8 +123,8 @@ namespace RestExcelAddIn.RESTConn
                     if (string.IsNullOrWhiteSpace(param))
                         continue;
 
-                    var parts2 = param.Split('=');
-                    Add(parts2[0], parts2.Length > 1 ? parts2[1] : "");
+                    var parts2 = param.Split(new[] { '=' }, 2);
+                    Add(Decode(parts2[0]), parts2.Length > 1 ? Decode(parts2[1]) : "");
                 }
 
             }
@@ -170,6 +172,6 @@ namespace RestExcelAddIn.RESTConn
         }
 
         public static implicit operator string(QueryWithParams qwp) => qwp.ToString();
-        public static implicit operator QueryWithParams(string value) => new QueryWithParams(value);
+        public static implicit operator QueryWithParams(string value) => new QueryWithParams(value, true);
     }
 }

@@ -105,9 +105,10 @@ namespace RestExcelAddIn.RESTConn
 
 		public override void SetAuthorization(HttpWebRequest request)
 		{
-			long expiryTime = (DateTime.Now.Ticks - epochTicks) / TimeSpan.TicksPerSecond;
+			long expiryTime = (DateTime.UtcNow.Ticks - epochTicks) / TimeSpan.TicksPerSecond;
 			HMACSHA1 myhmacsha1 = new HMACSHA1(keyBytes);
 			string sig = Convert.ToBase64String(myhmacsha1.ComputeHash(ASCIIEncoding.UTF8.GetBytes(appName + expiryTime.ToString())));
+			myhmacsha1.Dispose();
 			request.Headers.Add("Authorization", string.Format("WebUser basic={0}, timestamp=\"{1}\", context=\"{2}\", context_signature=\"{3}\"", basicEncoded, expiryTime, appName, sig));
 		}
 

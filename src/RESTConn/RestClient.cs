@@ -100,7 +100,7 @@ namespace RestExcelAddIn.RESTConn
                 if (pstate.response.ContentLength != 0)
                 {
                     var collection = XDocument.Load(pstream).Element("resource")?.Element("results")?.Element("collection");
-                    foreach (var node in collection?.Elements("row"))
+                    foreach (var node in collection?.Elements("row") ?? Enumerable.Empty<XElement>())
                     {
                         if ("true".Equals(node.Element("IS_DEFAULT")?.Value))
                         {
@@ -312,7 +312,7 @@ namespace RestExcelAddIn.RESTConn
                     SimpleLog.Error("Can't get title " + queryStr + ", content invalid");
                 }
 
-                titledict.Add(queryStr, title);
+                titledict[queryStr] = title;
 
                 settitle(title);
             });
@@ -373,11 +373,11 @@ namespace RestExcelAddIn.RESTConn
 
         public async Task GetTitlesAsync(QueryWithParams query)
         {
-            query.FindAll(p => p.HasLookupTitleQuery && !p.HasLookupTitle);
-            if (query.Count == 0)
+            var list = query.FindAll(p => p.HasLookupTitleQuery && !p.HasLookupTitle);
+            if (list.Count == 0)
                 return;
 
-            await GetTitlesAsync(query.Params.ConvertAll(p => p as LookupParam));
+            await GetTitlesAsync(list.ConvertAll(p => p as LookupParam));
         }
 
         public async Task GetTitlesAsync(WadlFilter filter)
@@ -422,6 +422,7 @@ namespace RestExcelAddIn.RESTConn
                     return await csw.ExecuteWithStatus(func);
                 } finally
                 {
+                    progress -= csw.DoProgressEvent;
                     csw = null;                    
                 }
             }
@@ -491,8 +492,7 @@ namespace RestExcelAddIn.RESTConn
 
             if (await factory.ExecRequests(cts))
             {
-                var cts = new CancellationTokenSource();
-                if (!await ReadXsd(orgPk, metadataParser.xsdLocations, progress, cts))
+                if (!await ReadXsd(orgPk, metadataParser.xsdLocations, progress, cts ?? new CancellationTokenSource()))
                     return null;
             }
 

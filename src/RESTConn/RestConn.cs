@@ -249,7 +249,7 @@ namespace RestExcelAddIn.RESTConn
             {
                 throw new ERestException("Invalid MediaType=" + parsedContentType.MediaType);
             }
-            if (!parsedContentType.CharSet.Equals("UTF-8"))
+            if (parsedContentType.CharSet != null && !parsedContentType.CharSet.Equals("UTF-8", StringComparison.OrdinalIgnoreCase))
             {
                 throw new ERestException("Invalid CharSet=" + parsedContentType.CharSet);
             }
@@ -360,18 +360,23 @@ namespace RestExcelAddIn.RESTConn
         private HttpStatusCode GetResponse(HttpWebRequestState state, HttpWebResponse response)
         {
             state.response = response;
-            UpdateConf(state);
-            ValidateContentType(response.ContentType);
-
-            if (state.streamProc != null)
+            try
             {
-                using (var stream = response.GetResponseStream())
+                UpdateConf(state);
+                ValidateContentType(response.ContentType);
+
+                if (state.streamProc != null)
                 {
-                    state.streamProc(stream, state);
+                    using (var stream = response.GetResponseStream())
+                    {
+                        state.streamProc(stream, state);
+                    }
                 }
             }
-
-            response.Close();
+            finally
+            {
+                response.Close();
+            }
             return response.StatusCode;
         }
 

@@ -55,12 +55,15 @@ namespace RestExcelAddIn.RESTConn
 			conn.task = null;
 			conn.LastUsage = DateTime.Now;
 			conn.IsInUse = false;
-			_RestConnList.Add(conn);
+			lock (_RestConnList)
+				_RestConnList.Add(conn);
 		}
 
 		public virtual async Task<RestConn> AllocConnectionAsync(RestTask task, int orgPk, CancellationToken cancel)
 		{
 			RestConn conn = null;
+			// The idle timer prunes the list on a pool thread, so each use of it holds its lock.
+			lock (_RestConnList)
 			if (orgPk > 0)
 			{
 				conn = _RestConnList.Find(c => !c.IsInUse && (c.orgPk == orgPk));
@@ -88,7 +91,7 @@ namespace RestExcelAddIn.RESTConn
 						mark = (orgPk == 0) ? RestConn.DefaultOrgPk : orgPk;
 						if (mark != conn.orgPk)
 						{
-							await RestClient.SetOrganizationAsync(conn, orgPk, cancel);
+							await RestClient.SetOrganizationAsync(conn, mark, cancel);
 						}
 					}
 					catch (EUnauthorized)
@@ -109,13 +112,17 @@ namespace RestExcelAddIn.RESTConn
 						Config.Password = null;
 						throw;
 					}
-					_RestConnList.Add(conn);
+					lock (_RestConnList)
+						_RestConnList.Add(conn);
 					conn.task = task;
 					conn.IsInUse = true;
 					return conn;
 				}
 				finally
 				{
+					// A connection taken just before the cancellation goes back to the pool.
+					if (cancel.IsCancellationRequested && conn?.IsInUse == true)
+						FreeConnection(conn);
 					cancel.ThrowIfCancellationRequested();
 				}
 			}
@@ -135,8 +142,11 @@ namespace RestExcelAddIn.RESTConn
 
 		public void Clear()
 		{
-			_RestConnList.ForEach(c => c.Close());
-			_RestConnList.Clear();
+			lock (_RestConnList)
+			{
+				_RestConnList.ForEach(c => c.Close());
+				_RestConnList.Clear();
+			}
 		}
 		public void AuthFailuresClear()
 		{

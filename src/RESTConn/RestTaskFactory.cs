@@ -110,11 +110,12 @@ namespace RestExcelAddIn.RESTConn
 			}
 			return await TryExecute(async () =>
 			{
-				var runningTasks = ConvertAll(rt => rt.ExecConn(cts));
-				if ((await Task.WhenAny(runningTasks)).IsFaulted)
+				// The first request to fail, whichever finishes first, cancels the others.
+				var runningTasks = ConvertAll(async rt =>
 				{
-					cts.Cancel();
-				}
+					try { await rt.ExecConn(cts); }
+					catch { cts.Cancel(); throw; }
+				});
 				await Task.WhenAll(runningTasks);
 				
 			}, cts);
@@ -141,10 +142,7 @@ namespace RestExcelAddIn.RESTConn
 			}
 			return await TryExecute(async () =>
 			{
-				if ((await Task.WhenAny(tasks)).IsFaulted)
-				{
-					cts.Cancel();
-				}
+				tasks.ForEach(t => t.ContinueWith(_ => cts.Cancel(), TaskContinuationOptions.OnlyOnFaulted));
 				await Task.WhenAll(tasks);
 			}, cts, false);
 		}
