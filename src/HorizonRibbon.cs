@@ -200,12 +200,9 @@ public partial class HorizonRibbon : RibbonBase
                         {
                             async Task<bool> func()
                             {
+                                List<Task> tasks = factory.ConvertAll<Task>(f => f());
                                 // The first refresh to fail, whichever finishes first, cancels the others.
-                                List<Task> tasks = factory.ConvertAll<Task>(async f =>
-                                {
-                                    try { await f(); }
-                                    catch { cts.Cancel(); throw; }
-                                });
+                                tasks.ForEach(t => t.ContinueWith(_ => cts.Cancel(), TaskContinuationOptions.OnlyOnFaulted));
                                 await Task.WhenAll(tasks);
                                 return true;
                             }

@@ -110,12 +110,9 @@ namespace RestExcelAddIn.RESTConn
 			}
 			return await TryExecute(async () =>
 			{
+				var runningTasks = ConvertAll(rt => rt.ExecConn(cts));
 				// The first request to fail, whichever finishes first, cancels the others.
-				var runningTasks = ConvertAll(async rt =>
-				{
-					try { await rt.ExecConn(cts); }
-					catch { cts.Cancel(); throw; }
-				});
+				runningTasks.ForEach(t => t.ContinueWith(_ => cts.Cancel(), TaskContinuationOptions.OnlyOnFaulted));
 				await Task.WhenAll(runningTasks);
 				
 			}, cts);
@@ -142,6 +139,7 @@ namespace RestExcelAddIn.RESTConn
 			}
 			return await TryExecute(async () =>
 			{
+				// The first task to fail, whichever finishes first, cancels the others.
 				tasks.ForEach(t => t.ContinueWith(_ => cts.Cancel(), TaskContinuationOptions.OnlyOnFaulted));
 				await Task.WhenAll(tasks);
 			}, cts, false);
