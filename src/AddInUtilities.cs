@@ -84,8 +84,8 @@ namespace RestExcelAddIn
                 // lacks the parameter and a later table has it.
                 if (list.HasRestExcelTag())
                 {
-                    NativeExcel.ListObject l = Globals.Factory.GetVstoObject(list);
-                    var tag = l.GetRestExcelTag(null);
+                    NativeExcel.ListObject vstoList = Globals.Factory.GetVstoObject(list);
+                    var tag = vstoList.GetRestExcelTag(null);
                     if (tag == null)
                     {
                         break;
@@ -118,8 +118,8 @@ namespace RestExcelAddIn
             {
                 if (list.HasRestExcelTag())
                 {
-                    NativeExcel.ListObject l = Globals.Factory.GetVstoObject(list);
-                    var tag = l.GetRestExcelTag(null);
+                    NativeExcel.ListObject vstoList = Globals.Factory.GetVstoObject(list);
+                    var tag = vstoList.GetRestExcelTag(null);
                     if (tag == null)
                     {
                         break;
@@ -172,8 +172,8 @@ namespace RestExcelAddIn
                 // added and IsCompleted is unaffected.
                 if (list.HasRestExcelTag())
                 {
-                    NativeExcel.ListObject l = Globals.Factory.GetVstoObject(list);
-                    runningTasks.Add(Globals.Ribbons.HorizonRibbon.RefreshList(l, false));
+                    NativeExcel.ListObject vstoList = Globals.Factory.GetVstoObject(list);
+                    runningTasks.Add(Globals.Ribbons.HorizonRibbon.RefreshList(vstoList, false));
                     break;
                 }
             }

@@ -80,7 +80,6 @@ namespace RestExcelAddIn
             palette = new NodePalette(this.tvwReports.Font);
         }
 
-        #region task W11
         private void AddLink(JalvodexLink link)
         {
             links.Add(link);
@@ -272,8 +271,7 @@ namespace RestExcelAddIn
                 finally
                 {
                     Globals.ThisAddIn.AfterRefresh();
-                    Excel.Workbook wb = Globals.ThisAddIn.ActiveWorkbook;
-                    Globals.ThisAddIn.Application_WorkbookActivate(wb);
+                    Globals.ThisAddIn.Application_WorkbookActivate(Globals.ThisAddIn.ActiveWorkbook);
                     this.Enabled = true;
 
                     Globals.ThisAddIn.Application.Cursor = Excel.XlMousePointer.xlDefault;
@@ -295,12 +293,12 @@ namespace RestExcelAddIn
                 {
                     tcParams.TabPages.Clear();
                     tcParams.TabPages.Add(new TabPage(Strings.ReportParameters));
-                    JalvodexLink rearects;
+                    JalvodexLink selectedLink;
                     try
                     {
-                        if (reports.TryGetValue(rn, out rearects) && !rearects.sk_reg_id_view.IsInvalidHRef())
+                        if (reports.TryGetValue(rn, out selectedLink) && !selectedLink.sk_reg_id_view.IsInvalidHRef())
                         {
-                            link = rearects;
+                            link = selectedLink;
                             cbxUnlimited.Checked = link.isUnlimited;
                             cbxTitle.Checked = link.isTitle;
                         }
@@ -399,8 +397,6 @@ namespace RestExcelAddIn
 		    if (link != null)
 			    link.isTitle = this.cbxTitle.Checked;
 	    }
-
-        #endregion
 
 
         #region RightPaneVisibility

@@ -133,20 +133,20 @@ public partial class HorizonRibbon : RibbonBase
             Globals.ThisAddIn.HideAllPanes();
             btnRefresh.Enabled = false;
             Globals.ThisAddIn.BeforeRefresh();
-            int num;
+            int tableCount;
             try
             {
                 CheckSyncContext();
                 if (!await RestClient.DoAuthorize(0, null))
                 {
-                    num = -1;
+                    tableCount = -1;
                 }
                 else
                 {
                     Microsoft.Office.Interop.Excel.Workbook workbook = Globals.ThisAddIn.ActiveWorkbook;
                     if (workbook == null)
                     {
-                        num = 0;
+                        tableCount = 0;
                     }
                     else
                     {
@@ -175,8 +175,7 @@ public partial class HorizonRibbon : RibbonBase
                                     LogWatch watch = new LogWatch();
                                     RestClient client = new RestClient(tag.orgPk, () =>
                                     {
-                                        int current = count;
-                                        count = current + 1;
+                                        count++;
                                         watch.Log("Refresh table \"" + displayName + "\"");
                                     }, () =>
                                     {
@@ -194,11 +193,11 @@ public partial class HorizonRibbon : RibbonBase
                         }
                         if (factory.Count == 0)
                         {
-                            num = 0;
+                            tableCount = 0;
                         }
                         else
                         {
-                            async Task<bool> func()
+                            async Task<bool> refreshTables()
                             {
                                 List<Task> tasks = factory.ConvertAll<Task>(f => f());
                                 // The first refresh to fail, whichever finishes first, cancels the others.
@@ -207,11 +206,11 @@ public partial class HorizonRibbon : RibbonBase
                                 return true;
                             }
 
-                            await csw.ExecuteWithStatus<bool>(func);
+                            await csw.ExecuteWithStatus<bool>(refreshTables);
                             totalWatch.Log(string.Format("Total refresh {0} tables", count));
                             if (activeSheet != null)
                                 ((dynamic)activeSheet).Activate();
-                            num = factory.Count;
+                            tableCount = factory.Count;
                         }
                     }
                 }
@@ -221,7 +220,7 @@ public partial class HorizonRibbon : RibbonBase
                 Globals.ThisAddIn.AfterRefresh();
                 btnRefresh.Enabled = true;
             }
-            return num;
+            return tableCount;
     }
 
     private async void btnRefresh_Click(object sender, RibbonControlEventArgs e)
@@ -240,12 +239,12 @@ public partial class HorizonRibbon : RibbonBase
         Globals.ThisAddIn.HideAllPanes();
         mnuRefresh.Enabled = false;
         Globals.ThisAddIn.BeforeRefresh();
-        bool refreshList;
+        bool refreshed;
         try
         {
             CheckSyncContext();
             if (vstoList == null || !vstoList.InnerObject.HasRestExcelTag())
-                refreshList = false;
+                refreshed = false;
             else
             {
                 string displayName = vstoList.GetDisplayName();
@@ -255,7 +254,7 @@ public partial class HorizonRibbon : RibbonBase
                     string text = string.Format(CultureInfo.CurrentCulture, Strings.NotExistRestExcelTag, displayName);
                     SimpleLog.Log(text, SimpleLog.Severity.Info, true, 0, new double?());
                     MessageBox.Show(text);
-                    refreshList = false;
+                    refreshed = false;
                 }
                 else
                 {
@@ -270,12 +269,12 @@ public partial class HorizonRibbon : RibbonBase
                             topleft.Select();
                         }
                         watch.Log("Refresh table \"" + displayName + "\"");
-                        refreshList = true;
+                        refreshed = true;
                     }
                     else
                     {
                         watch.Log("Fail refresh table \"" + displayName + "\"");
-                        refreshList = false;
+                        refreshed = false;
                     }
                 }
             }
@@ -285,7 +284,7 @@ public partial class HorizonRibbon : RibbonBase
             Globals.ThisAddIn.AfterRefresh();
             mnuRefresh.Enabled = true;
         }
-        return refreshList;
+        return refreshed;
     }
 
     private async void mnuRefresh_ItemClick(object sender, RibbonControlEventArgs e)
@@ -303,10 +302,10 @@ public partial class HorizonRibbon : RibbonBase
             ThisAddIn.DoAction(() =>
             {
                 mnuRefresh.Items.Clear();
-                RibbonButton ribbonButton1 = Factory.CreateRibbonButton();
-                ribbonButton1.Label = Strings.NothingToRefresh;
-                ribbonButton1.Enabled = false;
-                mnuRefresh.Items.Add(ribbonButton1);
+                RibbonButton nothingButton = Factory.CreateRibbonButton();
+                nothingButton.Label = Strings.NothingToRefresh;
+                nothingButton.Enabled = false;
+                mnuRefresh.Items.Add(nothingButton);
                 List<Microsoft.Office.Tools.Excel.ListObject> items = new List<Microsoft.Office.Tools.Excel.ListObject>();
                 Microsoft.Office.Interop.Excel.Workbook activeWorkbook = Globals.ThisAddIn.ActiveWorkbook;
                 if (activeWorkbook == null)
@@ -322,12 +321,12 @@ public partial class HorizonRibbon : RibbonBase
                 mnuRefresh.Items.Clear();
                 foreach (Microsoft.Office.Tools.Excel.ListObject vstoList in items.OrderBy(i => i.Name))
                 {
-                    RibbonButton ribbonButton2 = Factory.CreateRibbonButton();
-                    ribbonButton2.Label = vstoList.GetDisplayName();
-                    ribbonButton2.Tag = vstoList;
-                    ribbonButton2.Image = Properties.Resources.Object;
-                    ribbonButton2.Click += new RibbonControlEventHandler(mnuRefresh_ItemClick);
-                    mnuRefresh.Items.Add(ribbonButton2);
+                    RibbonButton tableButton = Factory.CreateRibbonButton();
+                    tableButton.Label = vstoList.GetDisplayName();
+                    tableButton.Tag = vstoList;
+                    tableButton.Image = Properties.Resources.Object;
+                    tableButton.Click += new RibbonControlEventHandler(mnuRefresh_ItemClick);
+                    mnuRefresh.Items.Add(tableButton);
                 }
             }, false);
 

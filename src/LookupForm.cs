@@ -83,8 +83,7 @@ namespace RestExcelAddIn
             columnHeaderStyle.ForeColor = Color.White;
             columnHeaderStyle.BackColor = Color.FromArgb(91, 155, 213);
             // Keeps the header font's family and size and only adds bold.
-            Font newFont = new Font(columnHeaderStyle.Font, columnHeaderStyle.Font.Style | FontStyle.Bold);
-            columnHeaderStyle.Font = newFont;
+            columnHeaderStyle.Font = new Font(columnHeaderStyle.Font, columnHeaderStyle.Font.Style | FontStyle.Bold);
 
             DataGridViewCellStyle style = grdLookup.DefaultCellStyle;
             style.SelectionBackColor = Color.FromArgb(198, 198, 198);

@@ -25,13 +25,13 @@ namespace RestExcelAddIn
         /// When Loading is true, id stays null so that FromJson can keep the stored id or create
         /// one.
         /// </summary>
-        public RestExcelTag(int orgPk, int reportPk, string reportName, QueryWithParams reportQuery, bool Loading = false)
+        public RestExcelTag(int orgPk, int reportPk, string reportName, QueryWithParams reportQueryList, bool Loading = false)
         {
             if (!Loading) id = Guid.NewGuid().ToString();
             this.orgPk = orgPk;
             this.reportPk = reportPk;
             this.reportName = reportName;
-            this.reportQueryList = reportQuery;
+            this.reportQueryList = reportQueryList;
         }
 
         /// <summary>
