@@ -26,10 +26,10 @@ namespace RestExcelAddIn.Helpers
 
     static class PictureHelpers
     {
-        static CommandBars comanndBars;
+        static CommandBars commandBars;
         static PictureHelpers()
         {
-            comanndBars = Globals.ThisAddIn.Application.CommandBars;
+            commandBars = Globals.ThisAddIn.Application.CommandBars;
         }
 
         public static stdole.IPictureDisp ToIPictureDisp(this Image image)
@@ -51,7 +51,7 @@ namespace RestExcelAddIn.Helpers
         {
             try
             {
-                return comanndBars.GetImageMso(idMso, Width, Height).ToImage();
+                return commandBars.GetImageMso(idMso, Width, Height).ToImage();
             }
             catch (NotImplementedException) // Mono has no AxHost.GetPictureFromIPicture: no icon
             {

@@ -88,7 +88,7 @@ namespace RestExcelAddIn.RESTWadl
             });
 
             // set defaults values
-            object[] defs = param.BetweenAsObject; // no null check happens here!
+            object[] defs = param.BetweenAsObject;
             setValue(ctrl_from, defs[0]);
             setValue(ctrl_to, defs[1]);
 

@@ -108,7 +108,7 @@ namespace RestExcelAddIn.RESTWadl
             else
                 pt = DrawString(Strings.ParamEmpty, p.ItalicFont, p.GrayBrush, pt, e.Graphics, p);
 
-            if (Operator == 6) {
+            if (Operator == (int)TFilterOperator.foBetween) {
                 pt.X += space;
                 pt = DrawString(Strings.ParamAnd, p.BoldFont, p.BlackBrush, pt, e.Graphics, p);
                 pt.X += space;
@@ -239,7 +239,7 @@ namespace RestExcelAddIn.RESTWadl
                             }
                         else
                             val[j] = null;
-                        if (param.Operator != 6)
+                        if (param.Operator != (int)TFilterOperator.foBetween)
                             break;
                     }
                     ReportNode pn = new ReportNode(param.Required ? ReportNodeType.ParamRequired : ReportNodeType.ParamEdit);

@@ -138,9 +138,9 @@ namespace RestExcelAddIn.RESTWadl
 
             // If the parameter is a Lookup...
             if (filterParam.DefType == XsdDefType.ForeignKeyStructure) {
-                var oldHref = filterParam.DefaultAsHref?.Title;
-                if (!string.IsNullOrEmpty(oldHref)) {
-                    RestClient.UpdateCachedTitle(requestState?.orgPk ?? 0, filterParam.DefaultAsHref.HRef, oldHref);
+                var defaultTitle = filterParam.DefaultAsHref?.Title;
+                if (!string.IsNullOrEmpty(defaultTitle)) {
+                    RestClient.UpdateCachedTitle(requestState?.orgPk ?? 0, filterParam.DefaultAsHref.HRef, defaultTitle);
                 }
             }
 

@@ -527,7 +527,7 @@ namespace RestExcelAddIn.RESTWadl
             param.Value = param.Default;
             param.OnGetParamValue = delegate ()
             {
-                return (string)control.Text;
+                return control.Text;
             };
 
             return control;
@@ -670,7 +670,7 @@ namespace RestExcelAddIn.RESTWadl
                     _default[idx] = new XsdHref();
                     return;
             }
-            if (Operator == 6)
+            if (Operator == (int)TFilterOperator.foBetween)
             {
                 string[] values = value?.Split(new char[] { ';' });
                 if (values != null && values.Length > 1 && idx == 0)
@@ -799,7 +799,7 @@ namespace RestExcelAddIn.RESTWadl
 
         public void RestoreValue()
         {
-            string getvalues(Func<int,string> getvalue) { return Operator == 6 ? getvalue(0) + ";" + getvalue(1) : getvalue(0); };
+            string getvalues(Func<int,string> getvalue) { return Operator == (int)TFilterOperator.foBetween ? getvalue(0) + ";" + getvalue(1) : getvalue(0); };
 
             switch (DefType)
             {
