@@ -81,8 +81,8 @@ namespace RestExcelAddIn.Helpers
             {
                 var xmlCharType = typeof(XmlWriter).Assembly?.GetType("System.Xml.XmlCharType"); // the XmlCharType class
                 // Gets the Instance property from the XmlCharType class
-                var xmlConvertInstance = xmlCharType?.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
-                xmlConvertInstance?.GetValue(null);
+                var xmlCharTypeInstance = xmlCharType?.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public);
+                xmlCharTypeInstance?.GetValue(null);
                 _s_CharPropertiesField = xmlCharType?.GetField("s_CharProperties", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
                 var ptr = _s_CharPropertiesField?.GetValue(null);
                 _old_s_CharProperties = ptr as Pointer;

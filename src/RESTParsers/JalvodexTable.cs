@@ -36,7 +36,7 @@ namespace RestExcelAddIn.RESTParsers
         {
             get
             {
-                if ((XsdType.IsIntegralType(columnMetadata.xsdType.SysType) && !columnMetadata.xsdType.HasLookup) || XsdType.IsDecimallType(columnMetadata.xsdType.SysType))
+                if ((XsdType.IsIntegralType(columnMetadata.xsdType.SysType) && !columnMetadata.xsdType.HasLookup) || XsdType.IsDecimalType(columnMetadata.xsdType.SysType))
                 {
                     return JALVODEXDataColumnAlign.Right;
                 }

@@ -570,7 +570,7 @@ namespace RestExcelAddIn.RESTParsers
             if (requestState == null) return;
 
             requestState.rowsParsed++;
-            if (requestState.rowsParsed % 50 == 0 && requestState.progressEvent != null)
+            if (requestState.rowsParsed % HttpWebRequestState.ROWS_INCREMENT == 0 && requestState.progressEvent != null)
             {
                 requestState.progressEvent(ProgressState.Processing, requestState);
             }

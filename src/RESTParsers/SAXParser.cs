@@ -113,20 +113,20 @@ namespace RestExcelAddIn.RESTParsers
         {
             int activePath = -1;
             int activeLevel = 0;
-            foreach (PathHandlerStruct os in pathHandlers)
+            foreach (PathHandlerStruct pathHandler in pathHandlers)
             {
-                if ((os.Level == stack.Count) && !os.isActive && String.CompareOrdinal(GetPath(), os.xpath) == 0)
+                if ((pathHandler.Level == stack.Count) && !pathHandler.isActive && String.CompareOrdinal(GetPath(), pathHandler.xpath) == 0)
                 {
-                    os.isActive = true;
-                    if (os.startPathHandler != null)
+                    pathHandler.isActive = true;
+                    if (pathHandler.startPathHandler != null)
                     {
-                        os.isActive = os.startPathHandler(this, stack.ToArray());
+                        pathHandler.isActive = pathHandler.startPathHandler(this, stack.ToArray());
                     }
                 }
-                if (os.isActive && (activeLevel < os.Level))
+                if (pathHandler.isActive && (activeLevel < pathHandler.Level))
                 {
-                    activePath = pathHandlers.IndexOf(os);
-                    activeLevel = os.Level;
+                    activePath = pathHandlers.IndexOf(pathHandler);
+                    activeLevel = pathHandler.Level;
                 }
             }
             stack.Push(elementInfo);
@@ -136,20 +136,20 @@ namespace RestExcelAddIn.RESTParsers
         {
             int activePath = -1;
             int activeLevel = 0;
-            foreach (PathHandlerStruct os in pathHandlers)
+            foreach (PathHandlerStruct pathHandler in pathHandlers)
             {
-                if ((os.Level == stack.Count) && os.isActive && String.CompareOrdinal(GetPath(), os.xpath) == 0)
+                if ((pathHandler.Level == stack.Count) && pathHandler.isActive && String.CompareOrdinal(GetPath(), pathHandler.xpath) == 0)
                 {
-                    os.isActive = false;
-                    if (os.endPathHandler != null)
+                    pathHandler.isActive = false;
+                    if (pathHandler.endPathHandler != null)
                     {
-                        os.endPathHandler(this, elementInfo);
+                        pathHandler.endPathHandler(this, elementInfo);
                     }
                 }
-                if (os.isActive && (activeLevel < os.Level))
+                if (pathHandler.isActive && (activeLevel < pathHandler.Level))
                 {
-                    activePath = pathHandlers.IndexOf(os);
-                    activeLevel = os.Level;
+                    activePath = pathHandlers.IndexOf(pathHandler);
+                    activeLevel = pathHandler.Level;
                 }
             }
             stack.Pop();
@@ -168,9 +168,9 @@ namespace RestExcelAddIn.RESTParsers
         public bool IsActivePath()
         {
             bool isActivePath = false;
-            foreach (PathHandlerStruct os in pathHandlers)
+            foreach (PathHandlerStruct pathHandler in pathHandlers)
             {
-                isActivePath |= os.isActive;
+                isActivePath |= pathHandler.isActive;
             }
             return isActivePath;
         }
@@ -178,12 +178,12 @@ namespace RestExcelAddIn.RESTParsers
         {
             int activePath = -1;
             int activeLevel = 0;
-            foreach (PathHandlerStruct os in pathHandlers)
+            foreach (PathHandlerStruct pathHandler in pathHandlers)
             {
-                if (os.isActive && (activeLevel < os.Level))
+                if (pathHandler.isActive && (activeLevel < pathHandler.Level))
                 {
-                    activePath = pathHandlers.IndexOf(os);
-                    activeLevel = os.Level;
+                    activePath = pathHandlers.IndexOf(pathHandler);
+                    activeLevel = pathHandler.Level;
                 }
             }
             return activePath;

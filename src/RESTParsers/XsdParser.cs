@@ -35,16 +35,16 @@ namespace RestExcelAddIn.RESTParsers
 
         public void RetrieveFromStream(Stream stream, HttpWebRequestState state)
         {
-            int refCount = 0;
+            int itemCount = 0;
             int typeCount = 0;
             SimpleLogger.LogWatch watch = new SimpleLogger.LogWatch();
             try
             {
-                XmlSchema schemaSet = XmlSchema.Read(stream, ValidationCallback);
-                if (schemaSet != null)
+                XmlSchema schema = XmlSchema.Read(stream, ValidationCallback);
+                if (schema != null)
                 {
-                    refCount = schemaSet.Items.Count;
-                    foreach (XmlSchemaObject xmlObject in schemaSet.Items)
+                    itemCount = schema.Items.Count;
+                    foreach (XmlSchemaObject xmlObject in schema.Items)
                     {
                         {
                             if (xmlObject is XmlSchemaSimpleType)
@@ -66,7 +66,7 @@ namespace RestExcelAddIn.RESTParsers
                 SimpleLogger.SimpleLog.Log(ex);
             }
             string id = JalvodexPkHRef.ExtractId(state.queryStr);
-            watch.Log($"Parse file {id}, XmlSchema.Items.Count={refCount}, XmlSchemaSimpleType.Count={typeCount}");
+            watch.Log($"Parse file {id}, XmlSchema.Items.Count={itemCount}, XmlSchemaSimpleType.Count={typeCount}");
         }
 
         public async Task RetrieveFromQueryAsync(RestConn conn, HttpWebRequestState state, System.Threading.CancellationToken ct)

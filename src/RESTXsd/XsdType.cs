@@ -121,7 +121,7 @@ namespace RestExcelAddIn.RESTXsd
         }
 
         public static bool IsIntegralType(Type value) => value == typeof(sbyte) || value == typeof(byte) || value == typeof(short) || value == typeof(ushort) || value == typeof(int) || value == typeof(uint) || value == typeof(long) || value == typeof(ulong);
-        public static bool IsDecimallType(Type value) => value == typeof(decimal) || value == typeof(float) || value == typeof(double);
+        public static bool IsDecimalType(Type value) => value == typeof(decimal) || value == typeof(float) || value == typeof(double);
         public static bool IsComplexType(Type value) => value == typeof(XsdHref) || value == typeof(XsdViewLink) || value == typeof(XsdInterimDate);
 
         public static bool IsIrresolvableDefType(XsdDefType deftype)
