@@ -139,12 +139,12 @@ namespace RestExcelAddIn.RESTConn
         {
             oldPwd = newPwd = "";
 
-            var loginForm = new ChangePasswordForm(passwordRequirements, errorMessage);
+            var changePasswordForm = new ChangePasswordForm(passwordRequirements, errorMessage);
 
-            if (loginForm.ShowDialog() == DialogResult.OK)
+            if (changePasswordForm.ShowDialog() == DialogResult.OK)
             {
-                oldPwd = loginForm.oldPwd;
-                newPwd = loginForm.newPwd;
+                oldPwd = changePasswordForm.oldPwd;
+                newPwd = changePasswordForm.newPwd;
             }
             else // User press Cancel
                 return false;

@@ -235,7 +235,7 @@ namespace RestExcelAddIn.RESTConn
             return false;
         }
              
-        // Validate content type <memo>
+        // Validate content type
         public virtual void ValidateContentType(string contentType)
         {
             if (contentType.Length == 0 && proxy != null)
@@ -255,7 +255,7 @@ namespace RestExcelAddIn.RESTConn
             }
         }
 
-        // update configuration base on returned response <memo>
+        // update configuration base on returned response
         public virtual void UpdateConf(HttpWebRequestState state)
         {
             if (state.response.Headers == null) // Timeout
@@ -284,16 +284,16 @@ namespace RestExcelAddIn.RESTConn
                 string[] info = cookieInfo.Split(';');
                 if (info.Length > 0)
                 {
-                    string inforSessionInfo = info[0];
-                    if(inforSessionInfo.StartsWith("IDHTTPSESSIONID"))
+                    string sessionInfo = info[0];
+                    if(sessionInfo.StartsWith("IDHTTPSESSIONID"))
                     {
-                        auth = new RESTSessionIdAuth(inforSessionInfo);
+                        auth = new RESTSessionIdAuth(sessionInfo);
                     }                    
                 }
             }
         }
 
-        // Make a request to server and set message body if needed <memo>
+        // Make a request to server and set message body if needed
         private byte[] PrepareRequest(HttpWebRequestState state)
         {
             byte[] bytes = null;
@@ -406,7 +406,7 @@ namespace RestExcelAddIn.RESTConn
             }
         }
 
-        // make a request to server to get a response then process the response <memo>
+        // make a request to server to get a response then process the response
 
         public void Perform(HttpWebRequestState state)
         {
@@ -463,8 +463,7 @@ namespace RestExcelAddIn.RESTConn
             else
                 conn = aconn;
             List<RESTPasswordRequirement> pwdRequirements = await GetPwdRequirements(conn);
-            bool changePassword = await RestClient.DoChangePassword(conn, pwdRequirements, CancellationToken.None);
-            return changePassword;
+            return await RestClient.DoChangePassword(conn, pwdRequirements, CancellationToken.None);
         }
 
         public async Task TryChangePassword(string oldPwd, string newPwd, CancellationToken ct)

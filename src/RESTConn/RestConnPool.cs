@@ -84,14 +84,14 @@ namespace RestExcelAddIn.RESTConn
 				try
 				{
 					conn = Config.GetConnection();
-					int mark;
+					int targetOrgPk;
 					try
 					{
 						await RestClient.GetCurrentOrganizationAsync(conn, cancel, null);
-						mark = (orgPk == 0) ? RestConn.DefaultOrgPk : orgPk;
-						if (mark != conn.orgPk)
+						targetOrgPk = (orgPk == 0) ? RestConn.DefaultOrgPk : orgPk;
+						if (targetOrgPk != conn.orgPk)
 						{
-							await RestClient.SetOrganizationAsync(conn, mark, cancel);
+							await RestClient.SetOrganizationAsync(conn, targetOrgPk, cancel);
 						}
 					}
 					catch (EUnauthorized)

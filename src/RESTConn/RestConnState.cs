@@ -46,10 +46,10 @@ namespace RestExcelAddIn.RESTConn
 				if (((HttpWebRequestState)s).response == null)
 				{
 					Config.SetCurrentUICulture();
-					string observer = $"{Strings.exServerInactive} {WaitTime/1000} sec";
-					((HttpWebRequestState)s).request?.AbortWithMsg(observer, this);
+					string msg = $"{Strings.exServerInactive} {WaitTime/1000} sec";
+					((HttpWebRequestState)s).request?.AbortWithMsg(msg, this);
 				}
-			}, this, WaitTime, -1);
+			}, this, WaitTime, Timeout.Infinite);
 		}
 
 		private async Task StartTimeoutAsync(RestConn conn, CancellationToken ct)
@@ -62,8 +62,8 @@ namespace RestExcelAddIn.RESTConn
 				}
 				if (response == null)
 				{
-					string observer = $"{Strings.exServerInactive} {WaitTime / 1000} sec";
-					request?.AbortWithMsg(observer, this);
+					string msg = $"{Strings.exServerInactive} {WaitTime / 1000} sec";
+					request?.AbortWithMsg(msg, this);
 				}
 			});
 		}
