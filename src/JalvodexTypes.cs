@@ -16,8 +16,8 @@ namespace RestExcelAddIn
         /// Тексти пошукових операторів
         /// </summary>
         public static readonly string[] FILTER_OPER_TEXTS = new string[] { "=", "<>", "<", "<=", ">", ">=",
-            Strings.SrspSTARP, Strings.SrspSAKASAR, Strings.SrspPCCGABLONA, Strings.SrspGODIEN, Strings.SrspPEDEJAS,
-            Strings.SrspNAKOSAS, Strings.SrspIRTUKSS, Strings.SrspNAVTUKGS, Strings.SrspPIEDER,
+            Strings.SrspSTARP, Strings.SrspSAKASAR, Strings.SrspPECSABLONA, Strings.SrspSODIEN, Strings.SrspPEDEJAS,
+            Strings.SrspNAKOSAS, Strings.SrspIRTUKSS, Strings.SrspNAVTUKSS, Strings.SrspPIEDER,
             Strings.SrspNAVPECSABLONA, Strings.SrspNEPIEDER, Strings.SrspNESAKASAR, Strings.SrspBEIDZASAR, Strings.SrspSATUR,
             Strings.SrspPEC, Strings.SrspIEKLAUJ, Strings.SrspPIRMS, Strings.SrspPECSABLONACAI, Strings.SrspNAVPECSABLONACAI};
 

@@ -293,9 +293,9 @@ namespace RestExcelAddIn {
             }
         }
         
-        internal static string SrspGODIEN {
+        internal static string SrspSODIEN {
             get {
-                return ResourceManager.GetString("SrspGODIEN", resourceCulture);
+                return ResourceManager.GetString("SrspSODIEN", resourceCulture);
             }
         }
         
@@ -329,9 +329,9 @@ namespace RestExcelAddIn {
             }
         }
         
-        internal static string SrspNAVTUKGS {
+        internal static string SrspNAVTUKSS {
             get {
-                return ResourceManager.GetString("SrspNAVTUKGS", resourceCulture);
+                return ResourceManager.GetString("SrspNAVTUKSS", resourceCulture);
             }
         }
         
@@ -347,9 +347,9 @@ namespace RestExcelAddIn {
             }
         }
         
-        internal static string SrspPCCGABLONA {
+        internal static string SrspPECSABLONA {
             get {
-                return ResourceManager.GetString("SrspPCCGABLONA", resourceCulture);
+                return ResourceManager.GetString("SrspPECSABLONA", resourceCulture);
             }
         }
         
