@@ -62,23 +62,26 @@ namespace RestExcelAddIn.RESTConn
 		public virtual async Task<RestConn> AllocConnectionAsync(RestTask task, int orgPk, CancellationToken cancel)
 		{
 			RestConn conn = null;
-			// The idle timer prunes the list on a pool thread, so each use of it holds its lock.
+			// The idle timer prunes idle connections on a pool thread, so finding one and taking it
+			// hold the list's lock together.
 			lock (_RestConnList)
-			if (orgPk > 0)
 			{
-				conn = _RestConnList.Find(c => !c.IsInUse && (c.orgPk == orgPk));
+				if (orgPk > 0)
+				{
+					conn = _RestConnList.Find(c => !c.IsInUse && (c.orgPk == orgPk));
+				}
+				else if (RestConn.DefaultOrgPk != 0)
+				{
+					conn = _RestConnList.Find(c => !c.IsInUse && (c.orgPk == RestConn.DefaultOrgPk));
+				}
+				if (conn != null)
+				{
+					conn.task = task;
+					conn.IsInUse = true;
+					return conn;
+				}
 			}
-			else if (RestConn.DefaultOrgPk != 0)
-			{
-				conn = _RestConnList.Find(c => !c.IsInUse && (c.orgPk == RestConn.DefaultOrgPk));
-			}
-			if (conn != null)
-			{
-				conn.task = task;
-				conn.IsInUse = true;
-				return conn;
-			}
-			else if (_RestConnList.Count < _MaxNoOfConnection)
+			if (_RestConnList.Count < _MaxNoOfConnection)
 			{
 				cancel.ThrowIfCancellationRequested();
 				try
