@@ -35,6 +35,24 @@ namespace RestExcelAddIn.Tests
         }
 
         [Fact]
+        public void RefusedStoredPasswordAsksForSignInThenRunsTheRequests()
+        {
+            using (var server = new RestServerProcess())
+                Ui.Run(async () =>
+                {
+                    Host.Load(server);
+                    Assert.True(await RestClient.DoAuthorize(0, null));
+                    Config.Password = "wrong"; // signed in, but the server now refuses the password kept in memory
+                    RestConn.ClearPool();
+                    Assert.Equal("Invoices", (await Host.Report("Invoices")).reportName);
+                }, form =>
+                {
+                    Assert.IsType<LoginForm>(form); // "The request was cancelled." would fail here
+                    SignIn(form, "anna", "Anna2024");
+                });
+        }
+
+        [Fact]
         public void CancelledSignInStopsTheAction()
         {
             using (var server = new RestServerProcess())

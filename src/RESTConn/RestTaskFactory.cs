@@ -111,8 +111,10 @@ namespace RestExcelAddIn.RESTConn
 			return await TryExecute(async () =>
 			{
 				var runningTasks = ConvertAll(rt => rt.ExecConn(cts));
-				// The first request to fail, whichever finishes first, cancels the others.
-				runningTasks.ForEach(t => t.ContinueWith(_ => cts.Cancel(), TaskContinuationOptions.OnlyOnFaulted));
+				// The first request to fail, whichever finishes first, cancels the others; one that asks for
+				// sign-in does not, as the requests run again with this token after it.
+				runningTasks.ForEach(t => t.ContinueWith(_ => { if (!(t.Exception.InnerException is EUnauthorized)) cts.Cancel(); },
+					TaskContinuationOptions.OnlyOnFaulted));
 				await Task.WhenAll(runningTasks);
 				
 			}, cts);
